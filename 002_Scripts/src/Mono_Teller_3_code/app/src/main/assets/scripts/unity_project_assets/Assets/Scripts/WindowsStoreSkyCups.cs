@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class WindowsStoreSkyCups
+{
+  public void Init()
+  {
+  }
+}
