@@ -29,6 +29,7 @@ public class GUIScreenPage : MonoBehaviour
 			
 			if (!Pages.ContainsKey(name))
 			{
+				Pages.Add(name, page);
 			}
 		}
 	}

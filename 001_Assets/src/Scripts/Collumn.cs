@@ -78,7 +78,7 @@ public class Collumn
             cup.Tr.position = v;
             CupsInCollumn.Insert(index, cup);
 
-            cup.Initiate(init: true);
+            cup.Initiate(fastInit: true);
         }
     }
 
@@ -109,7 +109,7 @@ public class Collumn
                         cup.Tr.position = v;
                         CupsInCollumn.Insert(index, cup);
 
-                        cup.Initiate(init: true);
+                        cup.Initiate(fastInit: true);
                     }
                 }
             }
@@ -154,7 +154,7 @@ public class Collumn
 
                     Cup.CupTypesNotAllow.Add(cup.CupOpt.CupType);
 
-                    cup.Initiate(init: true);
+                    cup.Initiate(fastInit: true);
                 }
             }
         }
@@ -571,6 +571,7 @@ public class Collumn
         Clock,
         Reactor,
         ClockLast,
+        Press = BombTap, Timer = Bomb,
     }
 
     public void RemoveCups(int from, int to, float delay, ColumnRebuildReasons crr)

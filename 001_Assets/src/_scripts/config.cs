@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
-using HelpMethods;
 using UnityEngine;
 
 public static class Config
@@ -112,11 +111,6 @@ public static class Config
                           {
                               ','
                           }, StringSplitOptions.RemoveEmptyEntries).ToList();
-
-        if (!Tags.Contains("full"))
-        {
-            Tags.Add("full");
-        }
     }
 
     public static float TimeOnLevel;

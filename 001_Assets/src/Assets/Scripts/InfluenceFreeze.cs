@@ -51,14 +51,14 @@ public class InfluenceFreeze : Influence
 		{
 			if (CupInfluenced.SprHand != null)
 			{
-				if (CupInfluenced.HandleSide != CupHandleSides.none)
+				if ((CupHandleSides)CupInfluenced.HandleSide != CupHandleSides.none)
 				{
 					_sprHand.Trn.localPosition = CupInfluenced.SprHand.Trn.localPosition;
 					_sprHand.Trn.localScale = CupInfluenced.SprHand.Trn.localScale;
 					
-					Vector2 texScale = new Vector2(CupInfluenced.HandleSide == CupHandleSides.right ? 1 : -1, 1); 
+					Vector2 texScale = new Vector2((CupHandleSides)CupInfluenced.HandleSide == CupHandleSides.right ? 1 : -1, 1); 
 					_sprHand.Mats[0].SetTextureScale("_MainTex", texScale);
-					Vector2 texOffset = CupInfluenced.HandleSide == CupHandleSides.right ? Vector2.zero : Vector2.right;
+					Vector2 texOffset = (CupHandleSides)CupInfluenced.HandleSide == CupHandleSides.right ? Vector2.zero : Vector2.right;
 					_sprHand.Mats[0].SetTextureOffset("_MainTex", texOffset);
 				}
 				else

@@ -37,7 +37,7 @@ public class InfluenceTypeChanger : Influence
 		    ignoretypes.AddRange(IgnoreTypes);
 		    ignoretypes.Add(CupInfluenced.CupOpt.CupType);
 
-			CupTypes typenew = Cup.GetNewCupType(0, ignoretypes);
+			Levels.CupOption typenew = Cup.GetNewCupType(0, ignoretypes);
 
 			wasReplaced = Cup.ChangeCup(ref CupInfluenced, typenew);
         }

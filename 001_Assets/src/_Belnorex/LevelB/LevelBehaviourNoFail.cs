@@ -114,7 +114,7 @@ public class LevelBehaviourNoFail : LevelBehaviour
         _cupColumn.RebuildBeforeCupRem += CupColumn_RebuildBeforeCupRem;
         _cupColumn.RebuildAfterCupRem += CupColumn_RebuildAfterCupRem;
         _cupColumn.MovementsFinished += CupColumn_MovementsFinished;
-        _cupColumn.AddCupsByAmountForMode(Levels.LevelCurrent.CountCupStart);
+        _cupColumn.AddCupsByAmountForMode(Levels.LevelCurrent.CountCupStart, 0);
         _hippo = (CupChar)Cup.CreateCup(Levels.CupOption.ReturnCupOptionByCupType(CupTypes.Hippo));
         _cupColumn.AddCup(_hippo);
 
@@ -663,7 +663,7 @@ public class LevelBehaviourNoFail : LevelBehaviour
         if (cup.CupOpt.CupType == CupTypes.Question)
         {
             Cup.CupTypesNotAllow.Add(CupTypes.Question);
-            if (Cup.ChangeCup(ref cup, Cup.GetNewCupType()))
+            if (Cup.ChangeCup(ref cup, Cup.GetNewCupType((int)CupGetNewTypeMode.Collumn)))
             {
                 Main.SoundPlay(Main.Instance.audioChamelionExpl, false);
             }

@@ -8,7 +8,7 @@ public class CupChar : Cup
 
     protected const float Fps = 16.0f;
 
-    public Material[]     MatAnims;
+    public Material[]     MatAnims        = new Material[4];
     public AudioClip[]    AudioClipIdle   = new AudioClip[3];
     public AudioClip[]    AudioClipFear   = new AudioClip[3];
     public AudioClip[]    AudioClipEnjoy  = new AudioClip[3];
@@ -79,8 +79,8 @@ public class CupChar : Cup
         Idle();
     }
     public virtual void Idle() { }
-    public virtual void Fear(byte m) { }
-    public virtual void Enjoy(byte m) { }
+    public virtual void Fear(byte m = 0) { }
+    public virtual void Enjoy(byte m = 0) { }
     public virtual void Shock(byte m = 0, bool force = false) { }
     public virtual void Win(byte m = 0) { }
     

@@ -5,10 +5,6 @@ using System.Globalization;
 using System.Text;
 using UnityEngine;
 using Debug=UnityEngine.Debug;
-using com.shephertz.app42.paas.sdk.csharp;
-using com.shephertz.app42.paas.sdk.csharp.storage;
-using com.shephertz.app42.paas.sdk.csharp.user;
-using Facebook.MiniJSON;
 using Object=UnityEngine.Object;
 
 public class GUIScreenLvlWin : MonoBehaviour
@@ -219,7 +215,7 @@ public class GUIScreenLvlWin : MonoBehaviour
         Levels.LevelCurrent.SavePrefs();
 
         #region Stats
-        if (Collumn.CupsRemover.ReasonLast == Collumn.ColumnRebuildReasons.Normal)
+        if (Collumn.CupsRemover.ReasonLast == Collumn.ColumnRebuildReasons.Default)
             Config.StatTotalEndsNorm++;
         else if (Collumn.CupsRemover.ReasonLast == Collumn.ColumnRebuildReasons.Bomb ||
                     Collumn.CupsRemover.ReasonLast == Collumn.ColumnRebuildReasons.BombTap ||

@@ -42,7 +42,7 @@ public class LevelBehaviourDestroyAll : LevelBehaviour
 
     void SwipeDrag_OnTouchBegin(SwipeDrag.TouchInfo touchInfo)
     {
-        if (GameState != GameStates.Level)
+        if (GameState != GameStates.Play)
         {
             return;
         }
@@ -101,7 +101,7 @@ public class LevelBehaviourDestroyAll : LevelBehaviour
 
     void SwipeDrag_OnMove(SwipeDrag.TouchInfo touchInfo)
     {
-        if (GameState != GameStates.Level)
+        if (GameState != GameStates.Play)
         {
             return;
         }
@@ -121,7 +121,7 @@ public class LevelBehaviourDestroyAll : LevelBehaviour
             {
 				#region Check for "Tap left, pls!" tutormessage
 				// if it is not turn for SlideLeft - return
-				if (!Tutorial.WasSlided(touchInfo.PosEnd, 1))
+				if (!Tutorial.WasSlided(touchInfo.PosEnd, Tutorial.SlideDirections.Left))
 				{
 					return;
 				}
@@ -147,7 +147,7 @@ public class LevelBehaviourDestroyAll : LevelBehaviour
             {
 				#region Check for "Tap right, pls!" tutormessage
 				// if it is not turn for SlideRight - return
-				if (!Tutorial.WasSlided(touchInfo.PosEnd, 2))
+				if (!Tutorial.WasSlided(touchInfo.PosEnd, Tutorial.SlideDirections.Right))
 				{
 					return;
 				}
@@ -206,7 +206,7 @@ public class LevelBehaviourDestroyAll : LevelBehaviour
         _cupColumn.MovementsFinished += CupColumn_MovementsFinished;
 
         // Add starting cups
-        _cupColumn.AddCupsByAmountForMode(Levels.LevelCurrent.CountCupStart);
+        _cupColumn.AddCupsByAmountForMode(Levels.LevelCurrent.CountCupStart, 0);
 
         // Add hippo
         _hippo = (CupChar)Cup.CreateCup(Levels.CupOption.ReturnCupOptionByCupType(CupTypes.Hippo)); // CupChar
@@ -346,7 +346,7 @@ public class LevelBehaviourDestroyAll : LevelBehaviour
 
     void ThrowCupLeft(int indexOfFallingCup)
     {
-        if (GameState != GameStates.Level)
+        if (GameState != GameStates.Play)
         {
             return;
         }
@@ -399,7 +399,7 @@ public class LevelBehaviourDestroyAll : LevelBehaviour
 
     void ThrowCupRight(int indexOfFallingCup)
     {
-        if (GameState != GameStates.Level)
+        if (GameState != GameStates.Play)
         {
             return;
         }
@@ -485,7 +485,7 @@ public class LevelBehaviourDestroyAll : LevelBehaviour
     protected override void Update()
     {
         base.Update();
-        if (GameState != GameStates.Level)
+        if (GameState != GameStates.Play)
         {
             return;
         }
@@ -589,7 +589,7 @@ public class LevelBehaviourDestroyAll : LevelBehaviour
 
     protected override void CheckWin()
     {
-        if (GameState == GameStates.Level || GameState == GameStates.Pause)
+        if (GameState == GameStates.Play || GameState == GameStates.Pause)
         {
             if (_cupColumn.Count == 1)
             {
@@ -606,7 +606,7 @@ public class LevelBehaviourDestroyAll : LevelBehaviour
 
     protected override void CheckLost()
     {
-        if (GameState == GameStates.Level)
+        if (GameState == GameStates.Play)
         {
             if (Levels.LevelCurrent.TimeBronze != 0 && Levels.LevelCurrent.TimeBronze < Mathf.FloorToInt(Config.TimeOnLevel))
             {

@@ -47,7 +47,7 @@ public class LevelBehaviourTwoCollumns: LevelBehaviour {
 
     //touches
     private void SwipeDrag_OnTouchBegin(SwipeDrag.TouchInfo touchInfo) {
-        if (GameState == GameStates.Playing) {
+        if (GameState == GameStates.Play) {
             if (Button.CheckPressed(touchInfo.PosStart) != null) {
                 return;
             }
@@ -84,7 +84,7 @@ public class LevelBehaviourTwoCollumns: LevelBehaviour {
 
     }
     private void SwipeDrag_OnMove(SwipeDrag.TouchInfo touchInfo) {
-        if (GameState == GameStates.Playing) {
+        if (GameState == GameStates.Play) {
 
             //res throw for left collumn
             if (_leftTouchInfo == touchInfo) {
@@ -242,12 +242,12 @@ public class LevelBehaviourTwoCollumns: LevelBehaviour {
         }
 
         //lvl1
-        if (GameState == GameStates.Playing && _cupColumn1.Count == 1 && _cupColumn2.Count == 1) {
+        if (GameState == GameStates.Play && _cupColumn1.Count == 1 && _cupColumn2.Count == 1) {
             OnWin();
         }
 
         //lvl
-        if (GameState == GameStates.Playing && Levels.LevelCurrent.CountCupMax > 0) {
+        if (GameState == GameStates.Play && Levels.LevelCurrent.CountCupMax > 0) {
             if( (_cupColumn1.Count -1 > Levels.LevelCurrent.CountCupMax)  || (_cupColumn2.Count -1 > Levels.LevelCurrent.CountCupMax) ) {
                 OnLost();
                 return;
@@ -281,7 +281,7 @@ public class LevelBehaviourTwoCollumns: LevelBehaviour {
 
     private void ThrowCupLeft(int indexOld, int indexNew) {
 
-        if (GameState == GameStates.Playing &&
+        if (GameState == GameStates.Play &&
             _cupColumn1.Count > 1 &&
             _leftCup == null
             && Comics == null
@@ -313,7 +313,7 @@ public class LevelBehaviourTwoCollumns: LevelBehaviour {
     }
     private void ThrowCupRight(int indexOld, int indexNew) {
 
-        if (GameState == GameStates.Playing && _cupColumn2.Count > 1 && _rightCup == null && Comics == null) {
+        if (GameState == GameStates.Play && _cupColumn2.Count > 1 && _rightCup == null && Comics == null) {
 
             _rightCup = _cupColumn2.CupsInCollumn[indexOld];
             if (!isGameStarted) {
@@ -372,7 +372,7 @@ public class LevelBehaviourTwoCollumns: LevelBehaviour {
     protected override void Update() {
         base.Update();
 
-        if (GameState == GameStates.Playing) {
+        if (GameState == GameStates.Play) {
 
             if (Input.GetKeyDown(KeyCode.Escape)) {
                 Main.BtnPause.TryClick();
