@@ -190,16 +190,21 @@ namespace UnityEngine
 			return index;
 		}
 
-		// Null public (or [SerializeField]) fields of art types get blanks named after the field.
+		// Null public (or [SerializeField]) fields of art types, and null elements of such arrays, get blanks named after the field.
 		internal static void FillPlaceholders(Component c)
 		{
 			for (Type t = c.GetType(); t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
 				foreach (FieldInfo f in t.GetFields(Any | BindingFlags.DeclaredOnly))
 				{
-					Type ft = f.FieldType;
+					Type ft = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType;
 					if (!(ft == typeof(GameObject) || ft == typeof(Material) || ft == typeof(Texture) || ft == typeof(Texture2D)
-						|| ft == typeof(AudioClip) || ft == typeof(Font) || ft == typeof(Mesh))) continue;
-					if (Cloner.IsSerialized(f) && f.GetValue(c) is null) f.SetValue(c, Blank(ft, f.Name));
+						|| ft == typeof(AudioClip) || ft == typeof(Font) || ft == typeof(Mesh)) || !Cloner.IsSerialized(f)) continue;
+					if (f.GetValue(c) is Array a)
+					{
+						for (int i = 0; i < a.Length; i++)
+							if (a.GetValue(i) is null) a.SetValue(Blank(ft, f.Name + i), i);
+					}
+					else if (!f.FieldType.IsArray && f.GetValue(c) is null) f.SetValue(c, Blank(ft, f.Name));
 				}
 		}
 

@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class ObjectMoverByWaypoints : MonoBehaviour
 {
-	public Vector3[] Waypoints;
+	public Vector3[] Waypoints = new Vector3[3];
 
 	Transform _tr;
 	QuadBez _spline;
