@@ -67,5 +67,7 @@ public static class Game
 		Cup.CupTypesNotAllow.Clear();
 		Levels.WorldCurrent = Levels.WorldCurrentLast = null;
 		Levels.LevelCurrent = null;
+		Config.GamePlateCurrent = Config.GameCharCurrent = 0;
+		Levels.GenerateCupOptsGeneric();
 	}
 }

@@ -326,7 +326,7 @@ public class Cup : MonoBehaviour
             }
 
             SprExpl.Rndr.enabled = true;
-            var effectState = CupOpt.CupTypeInt < 8;
+            var effectState = CupOpt != null && CupOpt.CupTypeInt < 8;
 
             Material materialExplosion;
             if (SprExpl.Mats.Length > 0)

@@ -11,9 +11,9 @@ public class CupChar : Cup
     public Material[]     MatAnims        = new Material[4];
     public AudioClip[]    AudioClipIdle   = new AudioClip[3];
     public AudioClip[]    AudioClipFear   = new AudioClip[3];
-    public AudioClip[]    AudioClipEnjoy  = new AudioClip[3];
+    public AudioClip[]    AudioClipEnjoy  = new AudioClip[4];
     public AudioClip[]    AudioClipShock  = new AudioClip[3];
-    public AudioClip[]    AudioClipWin    = new AudioClip[3];
+    public AudioClip[]    AudioClipWin    = new AudioClip[4];
     protected byte        _idleMode;
     protected AudioSource _audio;
     protected Sprite      _sprHippo;

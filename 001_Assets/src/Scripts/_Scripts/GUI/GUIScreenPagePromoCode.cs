@@ -121,6 +121,7 @@ public class GUIScreenPagePromoCode : GUIScreenPage
               break;
           }
         }
+        _tsk = null;
       }
       else if (!string.IsNullOrEmpty(_tsk.text))
       {
