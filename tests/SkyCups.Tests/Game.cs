@@ -65,6 +65,7 @@ public static class Game
 		GUIScreenPage.PagesStack.Clear();
 		GUIScreenPage.Pages.Clear();
 		Cup.CupTypesNotAllow.Clear();
+		GUIScreenPageSelectLevel.ButtonLevel.BtnLevelList.Clear();
 		Levels.WorldCurrent = Levels.WorldCurrentLast = null;
 		Levels.LevelCurrent = null;
 		Config.GamePlateCurrent = Config.GameCharCurrent = 0;

@@ -121,12 +121,13 @@ public class LevelTests
 		Play.Meadow(2);
 		Play.Tap(Cup(CupTypes.Bomb));
 		Assert.Single(Play.Column());
-		Assert.Equal(1, PreviewLabs.PlayerPrefs.GetInt("StatTotalEndsBomb", 0) + Config.StatTotalEndsBomb);
+		Player.Run(2);
+		Assert.Equal(1, PreviewLabs.PlayerPrefs.GetInt("StatTotalEndsBomb", 0));
 
 		Play.Meadow(2);
-		Player.Run(4);
+		Player.Run(3);
 		Assert.Equal(6, Play.Column().Count);
-		Player.Run(2);
+		Player.Run(1.8f);
 		Assert.Single(Play.Column());
 	}
 
@@ -137,7 +138,7 @@ public class LevelTests
 		Play.Throw(true, Play.GapAbove(1));
 		Assert.Equal(CupTypes.MagnetNeg, Play.Column()[1].CupOpt.CupType);
 		Play.Throw(false, Play.GapAbove(5), 1);
-		Assert.Single(Play.Column());
+		Assert.Equal(new[] { CupTypes.Hippo, CupTypes.Base2, CupTypes.Base1 }, Play.Column().Select(c => c.CupOpt.CupType));
 	}
 
 	[Fact]
@@ -239,7 +240,7 @@ public class LevelTests
 		string[] shown = Play.Objects<SpriteScaled>().Select(s => s.name).ToArray();
 		Assert.Equal(new[] { "Star1", "Star2", "Star3", "newRecord", "newAchiev" }, shown);
 		Assert.Equal("15_0", Saved("meadow_00"));
-		Assert.Equal("8", Saved("GameAchieves"));
+		Assert.Equal("8 6 4", Saved("GameAchieves"));
 
 		Game.Click("btnNext");
 		Assert.Equal("Combos", Play.Text("txtTitle"));

@@ -114,7 +114,7 @@ public class MenuTests
 	[Fact]
 	public void WorldSelectShowsStarsAndOpensLevelsDifficultiesAndPlateShop()
 	{
-		StartWith("meadow_00", "100_50");
+		StartWith("meadow_00", "100_10");
 		Game.Click("btnPlay");
 		Assert.Contains("text stars (0, 4): 3", Game.Look());
 		Game.Click("meadow");
@@ -134,7 +134,7 @@ public class MenuTests
 	[Fact]
 	public void LevelSelectShowsMedalsAndClosesLevelsAfterAnUnstarredOne()
 	{
-		StartWith("meadow_00", "100_100", "meadow_01", "100_70", "meadow_02", "100_200");
+		StartWith("meadow_00", "100_50", "meadow_01", "100_50", "meadow_02", "100_200");
 		Game.Click("btnPlay");
 		Game.Click("meadow");
 		string look = Game.Look();
