@@ -102,7 +102,7 @@ public class LevelTests
 	}
 
 	[Fact]
-	public void TwoColumnsSwapCupsAndAreWonWhenBothAreEmpty()
+	public void TwoColumnsSwapCupsAndAreWonEmptyOrLostPastTheMaximumHeight()
 	{
 		Play.Meadow(5);
 		Assert.Equal(8, Play.Column().Count);
@@ -113,6 +113,13 @@ public class LevelTests
 		Player.Run(1);
 		Assert.Equal(new[] { CupTypes.Hippo, CupTypes.Hippo }, Play.Column().Select(c => c.CupOpt.CupType));
 		Assert.Equal("Two columns\ncompleted!", Play.Text("win"));
+
+		Play.Meadow(5);
+		Host.Swipe(new Vector3(1.6f, -1.4f, 0), new Vector3(-1.6f, -1.4f, 0), 20);
+		Player.Run(3);
+		Assert.Equal(LevelBehaviour.GameStates.Play, LevelBehaviour.Instance.GameState);
+		Player.Run(4);
+		Assert.Equal(1, PreviewLabs.PlayerPrefs.GetInt("StatTotalEndsLoses", 0));
 	}
 
 	[Fact]
