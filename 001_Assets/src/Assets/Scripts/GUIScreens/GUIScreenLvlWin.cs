@@ -280,7 +280,7 @@ public class GUIScreenLvlWin : MonoBehaviour
             if (FacebookUIManagerSkyCups.IsOnlineAndConnected && FacebookUIManagerSkyCups.IsHasPublishPermissions)
                 FacebookUIManagerSkyCups.TryPostScore(Config.ScoresCurrent);
 
-            SendRecord();
+            FacebookUIManagerSkyCups_GetMe();
         }
     }
 
@@ -293,6 +293,8 @@ public class GUIScreenLvlWin : MonoBehaviour
 
     private void SendRecord()
     {
+        if (FacebookUIManagerSkyCups.Me != null)
+            StaticCoroutine.DoCoroutine(HSController.PostScore(FacebookUIManagerSkyCups.Me.id, Levels.LevelCurrent.NameInDB, Levels.LevelCurrent.ScoreBest, Levels.LevelCurrent.TimeBest));
     }
 
     private static bool _btnLoginToFB_OnClick(Button sender)
@@ -319,7 +321,7 @@ public class GUIScreenLvlWin : MonoBehaviour
     {
         if (!_isWindowBuilded) return;
         foreach (var item in _hsDataGlobal)
-            Destroy(item.TableItem);
+            Destroy(item.TableItem.gameObject);
         _hsDataGlobal.Clear();
         _names.Clear();
 
@@ -389,6 +391,7 @@ public class GUIScreenLvlWin : MonoBehaviour
                 if (_hsDataGlobal.Count == 5)
                     break;
             }
+        if (lines != null && lines.Count == 0) FillPageGlobal();
     }
 
     void FillPageGlobal()
@@ -554,7 +557,7 @@ public class GUIScreenLvlWin : MonoBehaviour
 
     static IEnumerator GetAvatarForHSData(HSData hsData)
     {
-        if (!Avatars.TryGetValue(hsData.AvatarURL, out hsData.Avatar) && !string.IsNullOrEmpty(hsData.AvatarURL))
+        if (!string.IsNullOrEmpty(hsData.AvatarURL) && !Avatars.TryGetValue(hsData.AvatarURL, out hsData.Avatar))
         {
             WWW www = new WWW(hsData.AvatarURL);
             yield return www;
