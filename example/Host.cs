@@ -48,7 +48,7 @@ public static class Host
 				Cup cup = c as Cup;
 				if (text != null && !string.IsNullOrEmpty(text.text))
 					sb.AppendLine("text " + Where(go) + ": " + text.text.Replace("\n", " / ").Replace("\r", ""));
-				else if (btn != null && btn.enabled)
+				else if (btn != null && btn.enabled && btn.Enabled)
 					sb.AppendLine("button " + Where(go) + Looks(go));
 				else if (cup != null && cup.CupOpt != null)
 					sb.AppendLine("cup " + Where(go) + " " + cup.CupOpt.CupType);

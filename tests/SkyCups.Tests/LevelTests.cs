@@ -85,6 +85,8 @@ public class LevelTests
 		Player.Run(2);
 		Assert.Contains("button btn0", Game.Look());
 		Assert.Equal(1, PreviewLabs.PlayerPrefs.GetInt("StatTotalEndsLoses", 0));
+		Assert.Contains("18", Saved("GameAchieves").Split(' ')); // Never give up
+		Assert.Equal("1/5", Trophies.TrophiesAll[1].Cont);
 	}
 
 	[Fact]
@@ -260,10 +262,13 @@ public class LevelTests
 		Game.Click("btnOptions");
 		Assert.DoesNotContain("button btnQuickGame", Game.Look());
 
-		Play.Starred("meadow", 6);
+		Play.Starred("meadow", 6, 59);
 		Game.Click("btnOptions");
 		Game.Click("btnQuickGame");
 		Assert.True(Levels.LevelCurrent.IsQuick);
 		Assert.StartsWith("Quick", Play.Text("txtTitle"));
+		for (int i = 0; i < 3; i++)
+			Play.Throw(i % 2 == 0, Play.GapAbove(i), 0.3f); // with seed 59 a cup explodes as its glint ends
+		Assert.DoesNotContain(Player.Log, l => l.StartsWith("Error"));
 	}
 }

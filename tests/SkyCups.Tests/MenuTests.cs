@@ -194,11 +194,16 @@ public class MenuTests
 	{
 		StartWith();
 		Promo("unlockmenow");
-		Trophies.Check(); // as the level's end does (GUIScreenLvlWin.cs:257)
 		Game.Click("btnOptions");
 		Game.Click("btnTrophies");
 		Assert.Equal("Meadow cup,6/6,new,Stubborn cup,0/5", Texts("name|count|new"));
 		Assert.Equal(new[] { Color.white, new Color(0, 0, 0, 0.5f) }, Player.Objects.Where(o => o.name == "img").Select(o => o.GetComponent<Sprite>().clrs[0]));
+		Assert.DoesNotContain("button btnArrowL", Game.Look());
+
+		Game.Click("btnBack");
+		Game.Click("btnResetGame");
+		Game.Click("btnTrophies");
+		Assert.Equal("Meadow cup,0/6,Stubborn cup,0/5", Texts("name|count|new"));
 	}
 
 	static CupChar Hippo()

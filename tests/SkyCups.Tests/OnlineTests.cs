@@ -74,7 +74,7 @@ public class OnlineTests
 		Game.Click("LoginToFb", 2);
 		Assert.Equal(Me + "\tmeadow_00\t15\t0\n", Server("getScoresByLevel.php?name=" + Me + "&level=meadow_00"));
 		Assert.Equal("1. 200000000000002 40,2. YOU 15,3. 200000000000003 12", Rows("page0"));
-		Assert.Contains("YOU 15", Rows("page1"));
+		Assert.Equal("1 YOU 15", Rows("page1"));
 		Assert.DoesNotContain("LoginToFb", Game.Look());
 		NoErrors();
 	}
@@ -84,7 +84,7 @@ public class OnlineTests
 	{
 		string dir = Game.Start();
 		Player.Clear();
-		Prefs.SetInt("StatBuyedStars", 27);
+		Prefs.SetInt("StatBuyedStars", 12);
 		Prefs.Flush();
 		Game.Restart(dir);
 		Game.Click("btnFree");

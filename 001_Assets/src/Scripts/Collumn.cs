@@ -586,8 +586,8 @@ public class Collumn
             bool match = (i + rr > 0) && (i + rr < CupsInCollumn.Count) && CupsInCollumn[i + rr].CupOpt.CupType == cupType;
             if (match)
             {
-                int cv = (cupType == CupTypes.MagnetNeg) ? (int)CupTypes.MagnetPos :
-                    (cupType == CupTypes.MagnetPos) ? (int)CupTypes.MagnetNeg :
+                int cv = (cupType == CupTypes.MagnetNeg) ? (int)CupTypes.MagnetRemNeg :
+                    (cupType == CupTypes.MagnetPos) ? (int)CupTypes.MagnetRemPos :
                     (int)cupType;
                 i = CheckMagnet(i + rr, r, (CupTypes)cv);
             }
@@ -608,8 +608,8 @@ public class Collumn
                 case CupTypes.MagnetPos:
                     mi = i;
 
-                    int cv = (cup.CupOpt.CupType == CupTypes.MagnetNeg) ? (int)CupTypes.MagnetPos :
-                    (cup.CupOpt.CupType == CupTypes.MagnetPos) ? (int)CupTypes.MagnetNeg :
+                    int cv = (cup.CupOpt.CupType == CupTypes.MagnetNeg) ? (int)CupTypes.MagnetRemNeg :
+                    (cup.CupOpt.CupType == CupTypes.MagnetPos) ? (int)CupTypes.MagnetRemPos :
                     (int)cup.CupOpt.CupType;
                     mi2 = CheckMagnet(i, 6, (CupTypes)cv);
 

@@ -173,6 +173,8 @@ public class Main : MonoBehaviour
     void LevelBehaviour_LostEvent(LevelBehaviour lvlBehaviour)
     {
         Config.StatTotalEndsLoses++;
+        Achievements.Check();
+        Trophies.Check();
         Config.Save();
 
         GUIScreenPage.IsShowing = true;

@@ -579,7 +579,7 @@ public class Cup : MonoBehaviour
                                 SprBase.AnimAdd(2, Sprite.AnimModes.Single, 0.6f, -2).OnEnded +=
                                     a =>
                                     {
-                                        SprBase.MatInstantiate(ResourceManager.MatCupsFxOL[0], 2);
+                                        if (SprBase != null) SprBase.MatInstantiate(ResourceManager.MatCupsFxOL[0], 2);
                                     };
                         }
                     }

@@ -27,5 +27,6 @@ public enum CupTypes
     NecromancerMother,
     Hippo = 28,
     None,
-    Count
+    Count,
+    MagnetRemNeg = MagnetPos, MagnetRemPos = MagnetNeg,
 }

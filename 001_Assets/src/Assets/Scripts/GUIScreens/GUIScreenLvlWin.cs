@@ -478,7 +478,10 @@ public class GUIScreenLvlWin : MonoBehaviour
                 two = true;
             sb.Append(item.id);
         }
-        StaticCoroutine.DoCoroutine(HSController.GetScoresByFBIDandLevel(FillPageFriends, sb.ToString(), Levels.LevelCurrent.NameInDB, "4"), null);
+        if (sb.Length == 0)
+            FillPageFriends(new List<string[]>());
+        else
+            StaticCoroutine.DoCoroutine(HSController.GetScoresByFBIDandLevel(FillPageFriends, sb.ToString(), Levels.LevelCurrent.NameInDB, "4"), null);
     }
 
     void FillPageFriends(List<string[]> lines)

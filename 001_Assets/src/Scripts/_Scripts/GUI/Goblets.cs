@@ -24,6 +24,7 @@ public class Goblets : GUIScreenPage
     base.Awake();
 
     _scroller = GetComponent<Scroller>();
+    Trophies.Check();
 
     foreach (Trophies.Trophy t in Trophies.TrophiesAll) 
     {
