@@ -48,7 +48,7 @@ public static class Host
 				Cup cup = c as Cup;
 				if (text != null && !string.IsNullOrEmpty(text.text))
 					sb.AppendLine("text " + Where(go) + ": " + text.text.Replace("\n", " / ").Replace("\r", ""));
-				else if (btn != null && btn.enabled && btn.Enabled)
+				else if (btn != null && CanPress(btn))
 					sb.AppendLine("button " + Where(go) + Looks(go));
 				else if (cup != null && cup.CupOpt != null)
 					sb.AppendLine("cup " + Where(go) + " " + cup.CupOpt.CupType);
@@ -60,7 +60,13 @@ public static class Host
 	static IEnumerable<Button> Buttons()
 	{
 		return Player.Objects.Where(o => o.activeInHierarchy)
-			.SelectMany(o => o.transform.GetComponentsInChildren<Button>().Where(b => b.gameObject == o && b.enabled && b.Enabled));
+			.SelectMany(o => o.transform.GetComponentsInChildren<Button>().Where(b => b.gameObject == o && CanPress(b)));
+	}
+
+	/// <summary>What click can press: a button whose component and whose own switch are both on.</summary>
+	static bool CanPress(Button btn)
+	{
+		return btn.enabled && btn.Enabled;
 	}
 
 	static string Where(GameObject go)
