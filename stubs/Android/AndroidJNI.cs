@@ -60,7 +60,6 @@ namespace UnityEngine
 		public static IntPtr FindClass(string name) { return IntPtr.Zero; }
 		public static IntPtr NewGlobalRef(IntPtr obj) { return obj; }
 		public static IntPtr GetStaticMethodID(IntPtr clazz, string name, string sig) { return IntPtr.Zero; }
-		public static IntPtr CallObjectMethod(IntPtr obj, IntPtr methodID, jvalue[] args) { return IntPtr.Zero; }
 		public static IntPtr CallStaticObjectMethod(IntPtr clazz, IntPtr methodID, jvalue[] args) { return IntPtr.Zero; }
 		public static void CallStaticVoidMethod(IntPtr clazz, IntPtr methodID, jvalue[] args) { }
 		public static int GetArrayLength(IntPtr array) { return 0; }

@@ -116,7 +116,7 @@ public class TESTLIB
 			var mytest = new object[1];
 			mytest[0] = new AndroidJavaObject("java.lang.Boolean",true);
 			
-			System.IntPtr callObjPtr = AndroidJNI.CallStaticObjectMethod(
+			AndroidJNI.CallStaticVoidMethod(
 				clazz, 
 				methodTestVoidMethod, 
 				AndroidJNIHelper.CreateJNIArgArray(mytest)
@@ -125,7 +125,7 @@ public class TESTLIB
 			Debug.Log("testArrayNullable : void method was called");
 			
 			
-			callObjPtr = AndroidJNI.CallStaticObjectMethod(
+			System.IntPtr callObjPtr = AndroidJNI.CallStaticObjectMethod(
 				clazz, 
 				methodTestIntArrayPtr, 
 				AndroidJNIHelper.CreateJNIArgArray(mytest)
@@ -135,7 +135,7 @@ public class TESTLIB
 			
 			
 			
-			if(callObjPtr.ToInt32() == 0)
+			if(callObjPtr == System.IntPtr.Zero)
 			{
 				Debug.Log("testArrayNullable : callObjPtr=0 method returns null");
 			}
@@ -151,7 +151,7 @@ public class TESTLIB
 				
 			}
 			
-			callObjPtr = AndroidJNI.CallObjectMethod(
+			callObjPtr = AndroidJNI.CallStaticObjectMethod(
 				clazz, 
 				methodTestArrayNullable, 
 				AndroidJNIHelper.CreateJNIArgArray(mytest)
@@ -160,7 +160,7 @@ public class TESTLIB
 			Debug.Log("testArrayNullable : testArray method was called");
 			
 			
-			if(callObjPtr.ToInt32() == 0)
+			if(callObjPtr == System.IntPtr.Zero)
 			{
 				Debug.Log("testArrayNullable : callObjPtr=0 method returns null");
 			}
@@ -174,7 +174,7 @@ public class TESTLIB
 				
 				for(int cnt11=0;cnt11<objptrs.Length;cnt11++)
 				{
-					int jObjPtr = objptrs[cnt11].ToInt32();
+					long jObjPtr = objptrs[cnt11].ToInt64();
 					Debug.Log("testArrayNullable : objptrs["+cnt11+"]="+(jObjPtr)+", decoded="+(jObjPtr==0?"null":AndroidJNI.GetStringUTFChars(objptrs[cnt11])));
 				}
 			}
