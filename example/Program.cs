@@ -19,19 +19,33 @@ static class Program
 			switch (w[0])
 			{
 				case "wait":
-					Player.Run(float.Parse(arg, CultureInfo.InvariantCulture));
+					float seconds;
+					if (float.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out seconds))
+						Player.Run(seconds);
+					else
+						Console.WriteLine("bad command: " + line);
 					break;
 				case "click":
 					if (!Host.Click(arg))
 						Console.WriteLine("no active button " + arg);
 					break;
 				case "swipe":
-					float[] p = Array.ConvertAll(arg.Split(' ', StringSplitOptions.RemoveEmptyEntries), s => float.Parse(s, CultureInfo.InvariantCulture));
-					Host.Swipe(new Vector3(p[0], p[1], 0), new Vector3(p[2], p[3], 0));
+					string[] s = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+					float[] p = new float[4];
+					if (s.Length == 4 && Array.TrueForAll(new[] { 0, 1, 2, 3 }, i => float.TryParse(s[i], NumberStyles.Float, CultureInfo.InvariantCulture, out p[i])))
+						Host.Swipe(new Vector3(p[0], p[1], 0), new Vector3(p[2], p[3], 0));
+					else
+						Console.WriteLine("bad command: " + line);
 					break;
 				case "key":
-					Player.Key(Enum.Parse<KeyCode>(arg));
-					Player.Frame();
+					KeyCode key;
+					if (Enum.TryParse(arg, out key))
+					{
+						Player.Key(key);
+						Player.Frame();
+					}
+					else
+						Console.WriteLine("bad command: " + line);
 					break;
 				case "type":
 					Player.Type(arg);
