@@ -85,7 +85,7 @@ public class LevelTests
 		Player.Run(2);
 		Assert.Contains("button btn0", Game.Look());
 		Assert.Equal(1, PreviewLabs.PlayerPrefs.GetInt("StatTotalEndsLoses", 0));
-		Assert.Contains("18", Saved("GameAchieves").Split(' ')); // Never give up
+		Assert.Equal("18", Saved("GameAchieves")); // Never give up, and none for a score
 		Assert.Equal("1/5", Trophies.TrophiesAll[1].Cont);
 	}
 
@@ -249,7 +249,7 @@ public class LevelTests
 		string[] shown = Play.Objects<SpriteScaled>().Select(s => s.name).ToArray();
 		Assert.Equal(new[] { "Star1", "Star2", "Star3", "newRecord", "newAchiev" }, shown);
 		Assert.Equal("15_0", Saved("meadow_00"));
-		Assert.Equal("8 6 4", Saved("GameAchieves"));
+		Assert.Equal("8 6", Saved("GameAchieves"));
 
 		Game.Click("btnNext");
 		Assert.Equal("Combos", Play.Text("txtTitle"));

@@ -185,7 +185,7 @@ public class MenuTests
 		Game.Click("btnOptions");
 		Game.Click("btnAchiev");
 		string list = Texts("name|newMark");
-		Assert.StartsWith("Quick hands,new,Meadow master,new,First steps,new,Maximalist,new,Stargazer,new,Veteran,Tower,Piggy bank,", list);
+		Assert.StartsWith("Quick hands,new,Meadow master,new,First steps,new,Maximalist,new,Hundred,new,Stargazer,new,Veteran,Tower,Piggy bank,", list);
 		Assert.EndsWith(",Never give up", list);
 	}
 

@@ -128,7 +128,7 @@ public class Achievements
                         scoreTotal += world.LevelsInWorld.Sum(levelFromWorld => levelFromWorld.ScoreBest);
                     }
 
-                    ok = scoreTotal <= int.Parse(achievement.StrValue, CultureInfo.InvariantCulture);
+                    ok = scoreTotal >= int.Parse(achievement.StrValue, CultureInfo.InvariantCulture);
                     break;
 
                 case "scoreTop":
@@ -141,7 +141,7 @@ public class Achievements
                     {
                         foreach (var world in Levels.Worlds)
                         {
-                            if (world.LevelsInWorld.Any(levelFromWorld => levelFromWorld.ScoreBest <= scoreTotal))
+                            if (world.LevelsInWorld.Any(levelFromWorld => levelFromWorld.ScoreBest != Levels.Level.DEFAULTSCORE && levelFromWorld.ScoreBest <= scoreTotal))
                             {
                                 ok = true;
                                 break;

@@ -55,7 +55,11 @@ public class OnScreenSideGameObject : MonoBehaviour
 		foreach (var onScreenSide in OnScreeOnScreenSideGameObjects)
 		{
 			if (onScreenSide.name == objname && onScreenSide.IsSingletone)
+			{
+				onScreenSide.TargetObjects.Add(go);
+				go.OnScreenSideGameGui = onScreenSide;
 				return onScreenSide;
+			}
 		}
 
 		GameObject resObj = ResourceManager.LoadResource<GameObject>("gui/onscreenside" + objname);

@@ -33,7 +33,7 @@ public class TimeTrail : MonoBehaviour
 
 	public Material material
 	{
-		get { return _rndr.material; }
+		get { return _matOwn ?? (_matOwn = _rndr.material); }
 	}
 
 	public Transform Tr

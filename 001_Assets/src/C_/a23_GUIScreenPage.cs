@@ -41,6 +41,8 @@ public class GUIScreenPage : MonoBehaviour
 		if (!Pages.TryGetValue(prefabName, out page))
 		{
 			GameObject preffab = Resources.Load<GameObject>("Prefabs/" + prefabName);
+			if (preffab == null)
+				return null;
 
 			GameObject go = (GameObject)Instantiate(preffab);
 			go.name = prefabName;
@@ -103,6 +105,7 @@ public class GUIScreenPage : MonoBehaviour
 		}
 		
 		PageCurrent.OnHide();
+		PageCurrent = null;
 		
 		PagesStack.RemoveAt(PagesStack.Count - 1);
 		

@@ -90,7 +90,7 @@ public class Collumn
             var v = GetPosInCollumnForIndex(index);
             for (int i = 0; i < length; i++)
             {
-                var op = Levels.LevelCurrent.GetCupFromListForMode(mode);
+                var op = Levels.CupOption.ReturnCupOptionByCupTypeInt(types[i]);
                 if (op != null)
                 {
                     Cup cup = Cup.CreateCup(op, mode);
@@ -484,7 +484,7 @@ public class Collumn
             }
         }
 
-        _cupColumnTotalDifferent = Mathf.Lerp(_cupColumnTotalDifferent, (Cup.RightTurnedCount - Cup.LeftTurnedCount + 1) / CupsInCollumn.Count * 0.0000002f, 0.1f);
+        _cupColumnTotalDifferent = Mathf.Lerp(_cupColumnTotalDifferent, (float)(Cup.RightTurnedCount - Cup.LeftTurnedCount + 1) / Mathf.Max(CupsInCollumn.Count, 1) * 0.0000002f, 0.1f);
 
         _accelerometer = Mathf.Lerp(_accelerometer, Input.acceleration.x * 0.5f, 0.3f);
         

@@ -129,7 +129,7 @@ public class Slider : MonoBehaviour
 			{
 				foreach (KeyValuePair<Transform, float> k in _marks)
 				{
-					if (k.Key != null)
+					if (k.Key != null && k.Value != -1)
 					{
 						Animation kAnim = k.Key.animation;
 						if (k.Value > _value && kAnim.clip.name != "hide")
@@ -166,7 +166,7 @@ public class Slider : MonoBehaviour
 			KeyValuePair<Transform, float> k = new KeyValuePair<Transform,float>(_marks[i].Key, val);
 			_marks[i] = k;
 			
-			bool found = true;
+			bool found = val != -1;
 			foreach (KeyValuePair<Transform, float> l in _marks)
 			{
 				if (l.Key != null && l.Key != k.Key && l.Value != -1 && l.Value == val)

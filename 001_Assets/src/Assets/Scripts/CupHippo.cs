@@ -87,8 +87,8 @@ public class CupHippo: Cup
 			break;
 		}
 		case 1: {
-			if (MatAnims001 != null && _animNum != 6) {
-				_animNum = 6;
+			if (MatAnims002 != null && _animNum != 0) {
+				_animNum = 0;
 				_sprHippo.MatInstantiate(MatAnims002);
 				_sprHippo.Anims.Clear();
 				_sprHippo.AnimAdd(0, Sprite.AnimModes.Cicle, Fps,  4, 0, 32);

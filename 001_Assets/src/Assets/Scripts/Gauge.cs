@@ -15,7 +15,7 @@ public class Gauge : MonoBehaviour
     private Vector2 _frontOldScl;
     private Vector3 _frontOldPos;
     private Vector2 _ifrontOldScl;
-    private Vector2 _ifrontOldPos;
+    private Vector3 _ifrontOldPos;
     private Vector2 _tiling;
 
     private Transform _knobTr;
@@ -58,7 +58,7 @@ public class Gauge : MonoBehaviour
             {
                 _frontiTr.localPosition = new Vector3(_ifrontOldPos.x + _boundsIFront.extents.x * _value * dir.x,
                                                       _ifrontOldPos.y + _boundsIFront.extents.y * _value * dir.y,
-                                                      _frontOldPos.z);
+                                                      _ifrontOldPos.z);
 
                 var sc = new Vector2();
                 sc.x = Mathf.Lerp(1, 1 - _value, dir.x);

@@ -92,7 +92,7 @@ public class HelpMethods
 
     public static void AniSprite(Material mat, int framesPerSecond)
     {
-        int columnSize = (int)(1.0f / mat.mainTextureScale.x) + 1;
+        int columnSize = Mathf.RoundToInt(1.0f / mat.mainTextureScale.x);
 
         int totalFrames = columnSize;
         int index = (int)(Time.time * framesPerSecond);

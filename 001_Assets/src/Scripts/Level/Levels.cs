@@ -64,7 +64,7 @@ public sealed class Levels
                 if (strRdr != null) strRdr.Close();
             }
         }
-        else
+        if (reader == null)
         {
             TextAsset textXml = Resources.Load<TextAsset>("Descriptions");
             reader = new StringReader(textXml.text);
@@ -994,7 +994,7 @@ public sealed class Levels
                         case "n":
                             int n = int.Parse(attrs.Values[i], CultureInfo.InvariantCulture);
                             cupOpt = new CupOption(n);
-                            if (n >= _newLevel.Cups.Count) _newLevel.Cups.Insert(n, cupOpt);
+                            if (n >= _newLevel.Cups.Count) _newLevel.Cups.Add(cupOpt);
                             else _newLevel.Cups[n] = cupOpt;
                             break;
 

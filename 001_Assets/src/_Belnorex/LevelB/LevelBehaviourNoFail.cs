@@ -127,7 +127,12 @@ public class LevelBehaviourNoFail : LevelBehaviour
         SwipeDrag.TouchEndEvent += SwipeDrag_OnTouchEnd;
         SwipeDrag.ResetEvent += SwipeDrag_OnTouchEnd;
 
-        CupChar.CupCharChanged += cupChar => _hippo = cupChar;
+        CupChar.CupCharChanged += CupChar_CupCharChanged;
+    }
+
+    void CupChar_CupCharChanged(CupChar cupChar)
+    {
+        _hippo = cupChar;
     }
 
     void CupColumn_MovementsFinished(Collumn sender)
@@ -366,6 +371,7 @@ public class LevelBehaviourNoFail : LevelBehaviour
         SwipeDrag.TouchBeginEvent -= SwipeDrag_OnTouchBegin;
         SwipeDrag.TouchEndEvent -= SwipeDrag_OnTouchEnd;
         SwipeDrag.ResetEvent -= SwipeDrag_OnTouchEnd;
+        CupChar.CupCharChanged -= CupChar_CupCharChanged;
     }
 
     protected override void CheckWin()

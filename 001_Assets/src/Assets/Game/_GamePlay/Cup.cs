@@ -292,6 +292,7 @@ public class Cup : MonoBehaviour
         foreach (var infl in Influences)
             Tutorial.CupDel(Tr, infl.name);
 
+        var frozen = InfluenceGet<InfluenceFreeze>() != null;
         foreach (var influence in Influences)
         {
             if (influence != null)
@@ -335,7 +336,7 @@ public class Cup : MonoBehaviour
             }
             else
             {
-                if (InfluenceGet<InfluenceFreeze>() != null)
+                if (frozen)
                 {
                     materialExplosion = ResourceManager.MatCupsExpl[9]; // InfluenceFreeze
                 }

@@ -137,14 +137,14 @@ public class Scroller : MonoBehaviour
 						{
 							for (int i = LastIndex + 1; i < _objects.Count; ++i) 
 								if (Mathfx.Approx(_sliderOffset.x, -_objects[i].localPosition.x, Density.x * 0.9F))
-									IndexIncrease();
+									Select(i);
 						}
 						// Or to the left.
 						else if (_sliderOffset.x > x)
 						{
 							for (int i = LastIndex - 1; i >= 0; --i) 
 								if (Mathfx.Approx(_sliderOffset.x, -_objects[i].localPosition.x, Density.x * 0.9F))
-									IndexDecr();
+									Select(i);
 						}
 					}
 					
@@ -281,6 +281,8 @@ public class Scroller : MonoBehaviour
 	/// </summary>
 	public bool IsNotMoving()
 	{
+		if (_objects.Count == 0) return true;
+		if (Direction == Directions.Vertical) return Mathfx.Approx(-_trSlider.localPosition.y, _objects[LastIndex].localPosition.y, 0.1F);
 		return Mathfx.Approx(-_trSlider.localPosition.x, _objects[LastIndex].localPosition.x, 0.1F);
 	}
 	

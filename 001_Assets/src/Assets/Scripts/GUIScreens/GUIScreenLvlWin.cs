@@ -321,7 +321,8 @@ public class GUIScreenLvlWin : MonoBehaviour
     {
         if (!_isWindowBuilded) return;
         foreach (var item in _hsDataGlobal)
-            Destroy(item.TableItem.gameObject);
+            if (item.TableItem != null)
+                Destroy(item.TableItem.gameObject);
         _hsDataGlobal.Clear();
         _names.Clear();
 
@@ -442,7 +443,7 @@ public class GUIScreenLvlWin : MonoBehaviour
     {
         if (!_isWindowBuilded) return;
         foreach (var item in _hsDataFriends)
-            Destroy(item.TableItem);
+            Destroy(item.TableItem.gameObject);
         _hsDataFriends.Clear();
 
         if (FacebookUIManagerSkyCups.IsOnlineAndConnected)
@@ -486,13 +487,13 @@ public class GUIScreenLvlWin : MonoBehaviour
 
     void FillPageFriends(List<string[]> lines)
     {
+        if (!_isWindowBuilded) return;
         if (lines == null)
         {
             Debug.LogWarning("FillPageFriends : Unable to fetch HS data.");
             _sprProgressFriends.gameObject.SetActive(false);
             return;
         }
-        if (!_isWindowBuilded) return;
         foreach (string[] line in lines)
         {
             HSData item = new HSData {UserName = line[0]};
@@ -565,9 +566,9 @@ public class GUIScreenLvlWin : MonoBehaviour
             WWW www = new WWW(hsData.AvatarURL);
             yield return www;
 
-            if (!Avatars.TryGetValue(hsData.AvatarURL, out hsData.Avatar) && string.IsNullOrEmpty(www.error))
+            if (!Avatars.TryGetValue(hsData.AvatarURL, out hsData.Avatar))
             {
-                if (www.texture != null)
+                if (string.IsNullOrEmpty(www.error) && www.texture != null)
                 {
                     hsData.Avatar = www.texture;
                     Avatars.Add(hsData.AvatarURL, hsData.Avatar);

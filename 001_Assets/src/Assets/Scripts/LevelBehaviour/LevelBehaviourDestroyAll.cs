@@ -252,7 +252,12 @@ public class LevelBehaviourDestroyAll : LevelBehaviour
         SwipeDrag.TouchEndEvent += SwipeDrag_OnTouchEnd;
         SwipeDrag.ResetEvent += SwipeDrag_OnTouchEnd;
 
-        CupChar.CupCharChanged += (cupChar) => _hippo = cupChar;
+        CupChar.CupCharChanged += CupChar_CupCharChanged;
+    }
+
+    void CupChar_CupCharChanged(CupChar cupChar)
+    {
+        _hippo = cupChar;
     }
 
 
@@ -566,6 +571,7 @@ public class LevelBehaviourDestroyAll : LevelBehaviour
         SwipeDrag.TouchEndEvent -= SwipeDrag_OnTouchEnd;
         SwipeDrag.ResetEvent -= SwipeDrag_OnTouchEnd;
         SwipeDrag.TouchBeginEvent += null;
+        CupChar.CupCharChanged -= CupChar_CupCharChanged;
 
         if(_leftCup != null)
         {

@@ -41,9 +41,9 @@ public class LabelDigital : MonoBehaviour {
 			return GliphScale;
 		}
 		set {
-			if (GliphScale != value && gameObject.activeInHierarchy) {
+			if (GliphScale != value) {
 				GliphScale = value;
-				ReBuildSprites();
+				if (gameObject.activeInHierarchy) ReBuildSprites();
 			}
 		}
 	}
@@ -60,8 +60,8 @@ public class LabelDigital : MonoBehaviour {
 				for (int i = 0; i < _digits; i++) {
 					Material mat = materals[i];
 					Destroy(mat);
-					sprites[i].Rndr.material = (Material)Instantiate(MatGliph);
-					materals[i] = sprites[i].Rndr.material;
+					digitObjects[i].renderer.material = (Material)Instantiate(MatGliph);
+					materals[i] = digitObjects[i].renderer.material;
 				}
 			}
 		}
@@ -197,7 +197,7 @@ public class LabelDigital : MonoBehaviour {
 	}
 	protected int	GetLength(int value)
 	{
-		int totalDigits = 1 + (value==0 ? 0 : Mathf.FloorToInt(Mathf.Log10(value)));
+		int totalDigits = 1 + (value==0 ? 0 : Mathf.FloorToInt(Mathf.Log10(Mathf.Abs(value)))) + (Sign == Signs.None ? 0 : 1);
 		return totalDigits;
 	}
 
@@ -214,7 +214,7 @@ public class LabelDigital : MonoBehaviour {
 	}
 
 	private void UpdateGliphs() {
-		int _val = _value;
+		int _val = Mathf.Abs(_value);
 		gliphs[0] = _val % 10;
 		if (_digits>1) {
 			_val -= gliphs[0];
@@ -246,7 +246,7 @@ public class LabelDigital : MonoBehaviour {
 				sprites[i].Mats[0].mainTextureScale = size;
 			}
 		}
-		if (Sign != Signs.None) materals[_digits - 1].mainTextureOffset = new Vector2(Sign == Signs.Plus ? 0 : 0.5f, 0);
+		if (Sign != Signs.None) (sprites[_digits - 1] == null ? materals[_digits - 1] : sprites[_digits - 1].Mats[0]).mainTextureOffset = new Vector2(Sign == Signs.Plus ? 0 : 0.5f, 0);
 	}
 
 	// 		OnEnable

@@ -21,7 +21,7 @@ class ScoreController: LabelDigital {
 	}
 	
 	void OnDestroy () {
-
+		DestroyDigits();
 	}
 
 }

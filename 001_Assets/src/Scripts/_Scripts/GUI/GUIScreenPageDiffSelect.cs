@@ -21,15 +21,16 @@ public class GUIScreenPageDiffSelect : GUIScreenPage
     {
       Button btn = Tr.FindChild(i.ToString(CultureInfo.InvariantCulture)).GetComponent<Button>();
 
-      btn.UserData = Levels.WorldCurrent.LevelsInWorld[i];
-      btn.OnClick += btn_sender => 
-      {
-        Debug.Log("Diff selected #" + (btn_sender.UserData));
-        FadeInOut.FadeOutMain();
-        Main.Instance.InitiateLevel((Levels.Level)btn_sender.UserData);
+      if (btn.UserData == null)
+        btn.OnClick += btn_sender => 
+        {
+          Debug.Log("Diff selected #" + (btn_sender.UserData));
+          FadeInOut.FadeOutMain();
+          Main.Instance.InitiateLevel((Levels.Level)btn_sender.UserData);
 
-        return true;
-      };
+          return true;
+        };
+      btn.UserData = Levels.WorldCurrent.LevelsInWorld[i];
 
       int bestScore = Levels.WorldCurrent.LevelsInWorld[i].ScoreBest;
       if (bestScore == -1)
@@ -38,6 +39,7 @@ public class GUIScreenPageDiffSelect : GUIScreenPage
       }
       else
       {
+        btn.Tr.FindChild("s").gameObject.SetActive(true);
         btn.Tr.FindChild("s").GetComponent<TextMesh>().text = bestScore.ToString(CultureInfo.InvariantCulture);
       }
     }

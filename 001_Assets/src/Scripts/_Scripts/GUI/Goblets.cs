@@ -25,6 +25,7 @@ public class Goblets : GUIScreenPage
 
     _scroller = GetComponent<Scroller>();
     Trophies.Check();
+    int items = 0;
 
     foreach (Trophies.Trophy t in Trophies.TrophiesAll) 
     {
@@ -63,6 +64,7 @@ public class Goblets : GUIScreenPage
       
       Transform tr = goinst.transform;
       _scroller.AddObject(tr);
+      int item = items++;
 
       Transform trImg = tr.FindChild("img");
 
@@ -103,7 +105,7 @@ public class Goblets : GUIScreenPage
 
       _scroller.OnSelect += delegate(Scroller sender, int indexNew, int indexOld) 
       {
-        Trophies.TrophiesAll[indexNew].WasViewed |= Trophies.TrophiesAll[indexNew].Reached;
+        if (indexNew == item) t.WasViewed |= t.Reached;
       };
     }
   }

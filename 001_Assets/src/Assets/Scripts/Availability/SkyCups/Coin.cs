@@ -93,6 +93,7 @@ public class Coin : MonoBehaviour
                 _pressed = true;
                 _spr.MatClearAll();
                 _spr.MatInstantiate(ResourceManager.MatCoinExpl);
+                _spr.Anims.Clear();
                 _spr.AnimAdd(0, Sprite.AnimModes.Single, 0.5f).OnEnded += (spr) => Delete();
 
                 Main.SoundPlay(Main.Instance.audioCoinPick);

@@ -39,6 +39,7 @@ public class LevelBehaviour : MonoBehaviour
 	protected bool isGameStarted = false;								// Игра началась
 	
 	protected float _timeWave = 0;										// Фактическое оставшееся время до создания новой волны
+	private float _timeWaveEnd;											// Время волны, после которого она заканчивается (отрицательное)
 	public int CoinCount = 0;
 
 	protected readonly List<Coin> Coins = new List<Coin>();				// Объекты монеток
@@ -335,6 +336,7 @@ public class LevelBehaviour : MonoBehaviour
 					_timeWave -= Time.deltaTime;
 					if (_timeWave <= 0)
 					{
+						_timeWaveEnd = UnityEngine.Random.Range(-50f, -30f);
 						BgTiled.Shade(true);
 
 						if (_goIngameWord != null)
@@ -369,8 +371,7 @@ public class LevelBehaviour : MonoBehaviour
 				else if (_timeWave < 0)
 				{
 					_timeWave -= Time.deltaTime;
-					float TimTime = UnityEngine.Random.Range(-50f, -30f);
-					if (_timeWave < TimTime)
+					if (_timeWave < _timeWaveEnd)
 					{
 						_timeWave = Config.CurrentTimerWave;
 						BgTiled.Shade(false);

@@ -219,17 +219,19 @@ public class LevelBehaviourTwoCollumns: LevelBehaviour {
         SwipeDrag.TouchEndEvent += SwipeDrag_OnTouchEnd;
         SwipeDrag.ResetEvent += SwipeDrag_OnTouchEnd;
 
-        CupChar.CupCharChanged += (CupChar hippo)=> {
-            if (_hippo == null) {
-                _hippo = hippo;
-            }
-            else if (_hippo2 == null) {
-                _hippo2 = hippo;
-            }
-            else {
-                Debug.LogWarning("two collumns: who was changed?");
-            }
-        };
+        CupChar.CupCharChanged += CupChar_CupCharChanged;
+    }
+
+    private void CupChar_CupCharChanged(CupChar hippo) {
+        if (_hippo == null) {
+            _hippo = hippo;
+        }
+        else if (_hippo2 == null) {
+            _hippo2 = hippo;
+        }
+        else {
+            Debug.LogWarning("two collumns: who was changed?");
+        }
     }
 
     private void CupColumn_MovementsFinished(Collumn sender) {
@@ -322,8 +324,8 @@ public class LevelBehaviourTwoCollumns: LevelBehaviour {
 
             _rightCup.LaunchCup();
 
-            if (Config.StatTopCollumnLength < _cupColumn1.Count - 1) {
-                Config.StatTopCollumnLength = _cupColumn1.Count - 1;
+            if (Config.StatTopCollumnLength < _cupColumn2.Count - 1) {
+                Config.StatTopCollumnLength = _cupColumn2.Count - 1;
             }
 
             Config.ThrowedCupsByType[_rightCup.CupOpt.CupTypeInt]++; //stat
@@ -358,7 +360,7 @@ public class LevelBehaviourTwoCollumns: LevelBehaviour {
             return;
         }
 
-        cup.Tr.position = col.CupsInCollumn[toPosIndex].Tr.position;
+        cup.Tr.position = col.CupsInCollumn[Mathf.Min(toPosIndex, col.Count - 1)].Tr.position;
         cup.Go.SetActive(false);
 
          if (Config.StatTopCollumnLength < col.Count - 1) {
@@ -455,6 +457,7 @@ public class LevelBehaviourTwoCollumns: LevelBehaviour {
         SwipeDrag.TouchBeginEvent -= SwipeDrag_OnTouchBegin;
         SwipeDrag.TouchEndEvent -= SwipeDrag_OnTouchEnd;
         SwipeDrag.ResetEvent -= SwipeDrag_OnTouchEnd;
+        CupChar.CupCharChanged -= CupChar_CupCharChanged;
     }
 
     protected override void OnWin() {
