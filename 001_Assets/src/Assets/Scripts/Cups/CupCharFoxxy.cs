@@ -143,9 +143,5 @@ public class CupCharFoxxy : CupChar
                 }
                 break;
         }
-        if(AudioClipWin[m] != null)
-        {
-            _audio.PlayOneShot(AudioClipWin[m]);
-        }
     }
 }
