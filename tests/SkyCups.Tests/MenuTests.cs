@@ -1,4 +1,4 @@
-// Issue 6: the menus and all around the levels, driven as the player drives them.
+// The menus and all around the levels, driven as the player drives them.
 using System;
 using System.IO;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Issue 7: sign-in, high scores, Facebook posts, analytics and ads, the purchase report, the plug-in test scene, the screenshot.
+// Sign-in, high scores, Facebook posts, analytics and ads, the purchase report, the plug-in test scene, the screenshot.
 using System.IO;
 using System.Linq;
 using UnityEngine;
