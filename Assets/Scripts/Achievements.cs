@@ -200,8 +200,8 @@ public class Achievements
                     break;
 
                 case "cupDestroyType":
-                    var sneedn = achievement.StrValue.Split(':');
-                    ok = Config.StatTotalSpecialCupsDestroyedByType[int.Parse(sneedn[0], CultureInfo.InvariantCulture)] >= uint.Parse(sneedn[1], CultureInfo.InvariantCulture);
+                    var typeAndCount = achievement.StrValue.Split(':');
+                    ok = Config.StatTotalSpecialCupsDestroyedByType[int.Parse(typeAndCount[0], CultureInfo.InvariantCulture)] >= uint.Parse(typeAndCount[1], CultureInfo.InvariantCulture);
                     break;
 
                 case "cupThrowed":
@@ -298,8 +298,7 @@ public class Achievements
         var l = Resources.Load<TextAsset>("Achievements");
         var r = new StringReader(l.text);
         var p = new SmallXmlParser();
-        var h = new AchievementsHandler();
-        p.Parse(r, h);
+        p.Parse(r, new AchievementsHandler());
         r.Close();
 
         Debug.Log("Loaded achievements: " + AchievementsAll.Count.ToString(CultureInfo.InvariantCulture));

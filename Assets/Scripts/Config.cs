@@ -30,7 +30,7 @@ public static class Config
     public static uint[] StatTotalSpecialCupsDestroyedByType;
     public static List<byte> Achieves;
 
-    public static byte[] PlatesDe = new byte[1];
+    public static byte[] PlatesReached = new byte[1];
     public static byte GamePlateCurrent;
 
     public static byte GameCharCurrent;
@@ -90,19 +90,19 @@ public static class Config
             Select(m => byte.Parse(m.Value, CultureInfo.InvariantCulture)).
             ToList();
 
-        PlatesDe = HelpMethods.Regex.Matches(PreviewLabs.PlayerPrefs.GetString("GamePlates", "0 2")).
+        PlatesReached = HelpMethods.Regex.Matches(PreviewLabs.PlayerPrefs.GetString("GamePlates", "0 2")).
             OfType<Match>().
             Select(m => byte.Parse(m.Value, CultureInfo.InvariantCulture)).
             ToArray();
 
         var spl = PreviewLabs.PlayerPrefs.GetString("StatTotalCupsDestroyedByType", string.Empty).Split(' ');
-        StatTotalSpecialCupsDestroyedByType = new uint[30];
+        StatTotalSpecialCupsDestroyedByType = new uint[(int)CupTypes.Count];
         foreach (var item in spl)
         {
-            var na = item.Split(':');
-            if (na.Length > 1)
+            var typeAndCount = item.Split(':');
+            if (typeAndCount.Length > 1)
             {
-                StatTotalSpecialCupsDestroyedByType[byte.Parse(na[0], CultureInfo.InvariantCulture)] = uint.Parse(na[1], CultureInfo.InvariantCulture);
+                StatTotalSpecialCupsDestroyedByType[byte.Parse(typeAndCount[0], CultureInfo.InvariantCulture)] = uint.Parse(typeAndCount[1], CultureInfo.InvariantCulture);
             }
         }
 
@@ -116,7 +116,7 @@ public static class Config
     public static float TimeOnLevel;
     public static int ScoresCurrent;
     public static uint CollumnLengthMax;
-    public static uint[] ThrowedCupsByType = new uint[30];
+    public static uint[] ThrowedCupsByType = new uint[(int)CupTypes.Count];
 
     public static void Update()
     {
@@ -170,7 +170,7 @@ public static class Config
         StatTotalTime += (int)TimeOnLevel;
         TimeOnLevel = 0;
         CollumnLengthMax = 0;
-        Array.Clear(ThrowedCupsByType, 0, 30);
+        Array.Clear(ThrowedCupsByType, 0, (int)CupTypes.Count);
 
         PreviewLabs.PlayerPrefs.SetFloat("AudioSoundVelocity", AudioSoundVelocity);
         PreviewLabs.PlayerPrefs.SetFloat("AudioMusicVelocity", AudioMusicVelocity);
@@ -231,8 +231,8 @@ public static class Config
         {
             foreach (var level in world.LevelsInWorld)
             {
-                level.ScoreBest = -1;
-                level.TimeBest = -1;
+                level.ScoreBest = Levels.Level.DEFAULTSCORE;
+                level.TimeBest = Levels.Level.DEFAULTTIME;
                 level.SavePrefs();
             }
         }

@@ -99,7 +99,7 @@ public class HSController : MonoBehaviour
 
     IEnumerator PostLocalScores(string name)
     {
-        ArrayList hashTableScoresByUsers = new ArrayList();
+        ArrayList localScores = new ArrayList();
 
         foreach (Levels.World set in Levels.Worlds)
         {
@@ -110,13 +110,13 @@ public class HSController : MonoBehaviour
                     int score = level.ScoreBest;
                     int time = level.TimeBest;
 
-                    if( score != -1 && time != -1 )
-                        hashTableScoresByUsers.Add(level.NameInDB + "," + score + "," + time);
+                    if( score != Levels.Level.DEFAULTSCORE && time != Levels.Level.DEFAULTTIME )
+                        localScores.Add(level.NameInDB + "," + score + "," + time);
                 }
             }
         }
         
-        string JSONstr = Procurios.Public.JSON.JsonEncode(hashTableScoresByUsers);
+        string JSONstr = Procurios.Public.JSON.JsonEncode(localScores);
         
         string hash = HelpMethods.GetMd5Hash(name + secretKey);
         string post_url = addScoresURL;
@@ -149,7 +149,7 @@ public class HSController : MonoBehaviour
  
 	public static IEnumerator GetScoresByFBIDandLevel(System.Action<List<string[]>> onGetScores, string name = null, string level = null, string limit = null)
 	{
-		string url = highScoreByLevelURL.ToString();
+		string url = highScoreByLevelURL;
 		if (!string.IsNullOrEmpty(name)) url = url + "name=" + name + '&'; 
 		if (!string.IsNullOrEmpty(level)) url = url + "level=" + level + '&'; 
 		if (!string.IsNullOrEmpty(limit)) url = url + "limit=" + limit + '&'; 
@@ -222,10 +222,10 @@ public class HSController : MonoBehaviour
 					
 					if (level != null)
 					{
-						bool paths = int.TryParse(line[2], NumberStyles.Integer, CultureInfo.InvariantCulture, out score);
-						bool parseLevel = int.TryParse(line[3], NumberStyles.Integer, CultureInfo.InvariantCulture, out time);
+						bool scoreParsed = int.TryParse(line[2], NumberStyles.Integer, CultureInfo.InvariantCulture, out score);
+						bool timeParsed = int.TryParse(line[3], NumberStyles.Integer, CultureInfo.InvariantCulture, out time);
 						
-						if (paths && parseLevel)
+						if (scoreParsed && timeParsed)
 						{
 							level.ScoreBest = score;
 							level.TimeBest = time;

@@ -51,7 +51,7 @@ public class Plates
                         }
                     }
 
-                    _plate.Reached = Config.PlatesDe.Contains(_plate.N);
+                    _plate.Reached = Config.PlatesReached.Contains(_plate.N);
 
                     PlateDescriptions.Add(_plate);
                     break;
@@ -104,8 +104,7 @@ public class Plates
         var l = Resources.Load<TextAsset>("Plates");
         var r = new StringReader(l.text);
         var p = new SmallXmlParser();
-        var h = new PlatesHandler();
-        p.Parse(r, h);
+        p.Parse(r, new PlatesHandler());
         r.Close();
 
         Debug.Log("Loaded plates: " + PlateDescriptions.Count.ToString(CultureInfo.InvariantCulture));

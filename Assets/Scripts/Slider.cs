@@ -166,17 +166,17 @@ public class Slider : MonoBehaviour
 			KeyValuePair<Transform, float> k = new KeyValuePair<Transform,float>(_marks[i].Key, val);
 			_marks[i] = k;
 			
-			bool found = val != -1;
+			bool visible = val != -1;
 			foreach (KeyValuePair<Transform, float> l in _marks)
 			{
 				if (l.Key != null && l.Key != k.Key && l.Value != -1 && l.Value == val)
 				{
-					found = false;
+					visible = false;
 					break;
 				}
 			}
 			
-			if (found)
+			if (visible)
 			{
 				Vector3 pos = k.Key.localPosition;
 				
@@ -191,7 +191,7 @@ public class Slider : MonoBehaviour
 				k.Key.localPosition = pos;
 			}
 			
-			k.Key.gameObject.SetActive(found);
+			k.Key.gameObject.SetActive(visible);
 		}
 	}
 	

@@ -22,11 +22,11 @@ public sealed class Levels
 
     public static void GenerateCupOptsGeneric()
     {
-        CupOptsGeneric = new CupOption[30];
-        for (int i = 0; i < 30; i++)
+        CupOptsGeneric = new CupOption[(int)CupTypes.Count];
+        for (int i = 0; i < (int)CupTypes.Count; i++)
             CupOptsGeneric[i] = new CupOption(i);
 
-        CupOptsGeneric[28].PrefabName = CupChar.GetCharPrefabName();
+        CupOptsGeneric[(int)CupTypes.Hippo].PrefabName = CupChar.GetCharPrefabName();
     }
 
     public static bool Check()
@@ -245,11 +245,11 @@ public sealed class Levels
             Setting.LevelsInWorld.Insert(N, this);
             NameInDB = Setting.Name + '_' + N.ToString("D2");
 
-            var temp = PreviewLabs.PlayerPrefs.GetString(NameInDB, _DEFAULT_SCORETIME).Split(new[] {'_'},
+            var scoreAndTime = PreviewLabs.PlayerPrefs.GetString(NameInDB, _DEFAULT_SCORETIME).Split(new[] {'_'},
                 StringSplitOptions.RemoveEmptyEntries);
 
-            int.TryParse(temp[0], NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture, out ScoreBest);
-            int.TryParse(temp[1], NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture, out TimeBest);
+            int.TryParse(scoreAndTime[0], NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture, out ScoreBest);
+            int.TryParse(scoreAndTime[1], NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture, out TimeBest);
 
             IsQuick = N >= set.TotalStoryLevelsInWorld;
 
@@ -368,7 +368,7 @@ public sealed class Levels
                     case 'r':
                         List<int> allNums = new List<int>();
 
-                        for (int i = 0; i <= 7; i++)
+                        for (int i = 0; i <= CupOption.DEFAULTSCPECIALCUPLASTNUM; i++)
                             allNums.Add(i);
 
                         int[] tempList = new int[allNums.Count];
@@ -389,7 +389,7 @@ public sealed class Levels
 
                     case 'n':
                         cupOption.CupType = CupTypes.None;
-                        cupOption.CupTypeInt = 29;
+                        cupOption.CupTypeInt = (int)CupTypes.None;
                         break;
                 }
             }
@@ -781,8 +781,7 @@ public sealed class Levels
             if (!string.IsNullOrEmpty(StartCupsS))
             {
                 StartCups.Clear();
-                MatchCollection mc = HelpMethods.Regex.Matches(StartCupsS);
-                foreach (Match m in mc)
+                foreach (Match m in HelpMethods.Regex.Matches(StartCupsS))
                 {
                     string[] cs = m.Value.Split(new[] {':'});
                     if (cs.Length <= 0) continue;
