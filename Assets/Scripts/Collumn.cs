@@ -14,7 +14,7 @@ public class Collumn
     private float _accelerometer;
 
     public readonly List<Cup> CupsInCollumn = new List<Cup>();
-    protected ushort[] _cupsByType = new ushort[30];
+    protected ushort[] _cupsByType = new ushort[(int)CupTypes.Count];
     private float _collumnWidth = 0.3f;
     private float _maxCupAngle = 10f;
 
@@ -534,8 +534,7 @@ public class Collumn
             }
             else
             {
-                var v2 = v + cup.GetUp;
-                cup.Tr.position = v2;
+                cup.Tr.position = v + cup.GetUp;
                 cup.Tr.rotation = Quaternion.Euler(0f, 0f, cup.RotInitial + cup.SideDeviation * 45f);
                 cup.UpdateLogic();
             }
@@ -586,10 +585,10 @@ public class Collumn
             bool match = (i + rr > 0) && (i + rr < CupsInCollumn.Count) && CupsInCollumn[i + rr].CupOpt.CupType == cupType;
             if (match)
             {
-                int cv = (cupType == CupTypes.MagnetNeg) ? (int)CupTypes.MagnetRemNeg :
-                    (cupType == CupTypes.MagnetPos) ? (int)CupTypes.MagnetRemPos :
-                    (int)cupType;
-                i = CheckMagnet(i + rr, r, (CupTypes)cv);
+                CupTypes pairType = (cupType == CupTypes.MagnetNeg) ? CupTypes.MagnetRemNeg :
+                    (cupType == CupTypes.MagnetPos) ? CupTypes.MagnetRemPos :
+                    cupType;
+                i = CheckMagnet(i + rr, r, pairType);
             }
         }
         return i;
@@ -597,8 +596,8 @@ public class Collumn
 
     public void CheckColumn()
     {
-        int mi = -1, 
-            mi2 = -1;
+        int removeFrom = -1, 
+            removeTo = -1;
         for (int i = 0; i < CupsInCollumn.Count; i++)
         {
             var cup = CupsInCollumn[i];
@@ -606,28 +605,28 @@ public class Collumn
             {
                 case CupTypes.MagnetNeg:
                 case CupTypes.MagnetPos:
-                    mi = i;
+                    removeFrom = i;
 
-                    int cv = (cup.CupOpt.CupType == CupTypes.MagnetNeg) ? (int)CupTypes.MagnetRemNeg :
-                    (cup.CupOpt.CupType == CupTypes.MagnetPos) ? (int)CupTypes.MagnetRemPos :
-                    (int)cup.CupOpt.CupType;
-                    mi2 = CheckMagnet(i, 6, (CupTypes)cv);
+                    CupTypes pairType = (cup.CupOpt.CupType == CupTypes.MagnetNeg) ? CupTypes.MagnetRemNeg :
+                    (cup.CupOpt.CupType == CupTypes.MagnetPos) ? CupTypes.MagnetRemPos :
+                    cup.CupOpt.CupType;
+                    removeTo = CheckMagnet(i, 6, pairType);
 
-                    if (mi2 - mi > 0)
+                    if (removeTo - removeFrom > 0)
                     {
-                        if (mi <= 0)
-                            mi = 1;
-                        if (mi2 >= CupsInCollumn.Count)
-                            mi2 = CupsInCollumn.Count - 1;
+                        if (removeFrom <= 0)
+                            removeFrom = 1;
+                        if (removeTo >= CupsInCollumn.Count)
+                            removeTo = CupsInCollumn.Count - 1;
 
-                        new CupsRemover(this, mi, mi2, 0.3f, ColumnRebuildReasons.Magnet);
+                        new CupsRemover(this, removeFrom, removeTo, 0.3f, ColumnRebuildReasons.Magnet);
                         GameObject go = Resources.Load<GameObject>("Prefabs/CupMagnetLightBolt");
-                        LightBolt lb = ((GameObject)Object.Instantiate(go, CupsInCollumn[mi].Tr.position, Quaternion.identity)).GetComponent<LightBolt>();
+                        LightBolt lb = ((GameObject)Object.Instantiate(go, CupsInCollumn[removeFrom].Tr.position, Quaternion.identity)).GetComponent<LightBolt>();
                         
-                        lb.StartPos = CupsInCollumn[mi].Tr.position;
+                        lb.StartPos = CupsInCollumn[removeFrom].Tr.position;
                         lb.StartPos.z = Main.CamTransform.position.z + 2f;
 
-                        lb.TargetPos = CupsInCollumn[mi2].Tr.position;
+                        lb.TargetPos = CupsInCollumn[removeTo].Tr.position;
                         lb.TargetPos.z = Main.CamTransform.position.z + 2f;
 
                         Main.SoundPlay(Main.Instance.audioMagnetExpl, false);
@@ -637,27 +636,27 @@ public class Collumn
                 case CupTypes.Pig:
                     if (cup.TimerCurr > 0)
                         break;
-                    mi = mi2 = i;
-                    new CupsRemover(this, mi, mi2, 0f, ColumnRebuildReasons.Default);
+                    removeFrom = removeTo = i;
+                    new CupsRemover(this, removeFrom, removeTo, 0f, ColumnRebuildReasons.Default);
                     return;
                 case CupTypes.SOS:
                     if (cup.TimerCurr >= 0)
                         break;
-                    mi = mi2 = i;
-                    new CupsRemover(this, mi, mi2, 0f, ColumnRebuildReasons.Pot);
+                    removeFrom = removeTo = i;
+                    new CupsRemover(this, removeFrom, removeTo, 0f, ColumnRebuildReasons.Pot);
                     return;
                 case CupTypes.Reactor:
                     if (cup.TimerCurr == -1f && cup.TimerInit == -1f)
                     {
-                        mi = i - 5;
-                        mi2 = i + 5;
-                        if (mi < 1)
-                            mi = 1;
-                        if (mi2 > (CupsInCollumn.Count - 1))
-                            mi2 = CupsInCollumn.Count - 1;
-                        if (mi2 - mi > -1)
+                        removeFrom = i - 5;
+                        removeTo = i + 5;
+                        if (removeFrom < 1)
+                            removeFrom = 1;
+                        if (removeTo > (CupsInCollumn.Count - 1))
+                            removeTo = CupsInCollumn.Count - 1;
+                        if (removeTo - removeFrom > -1)
                         {
-                            new CupsRemover(this, mi, mi2, 1.1f, ColumnRebuildReasons.Reactor);
+                            new CupsRemover(this, removeFrom, removeTo, 1.1f, ColumnRebuildReasons.Reactor);
                             Main.SoundPlay(Main.Instance.audioReactorHit, false);
                             return;
                         }
@@ -676,9 +675,9 @@ public class Collumn
             {
                 if (iEnd - iStart > 1)
                 {
-                    mi2 = iEnd;
-                    mi = iStart;
-                    new CupsRemover(this, mi, mi2, 0.2f, ColumnRebuildReasons.Default);
+                    removeTo = iEnd;
+                    removeFrom = iStart;
+                    new CupsRemover(this, removeFrom, removeTo, 0.2f, ColumnRebuildReasons.Default);
                     return;
                 }
                 iStart = i;
@@ -694,9 +693,9 @@ public class Collumn
         }
         if (iEnd - iStart > 1)
         {
-            mi2 = iEnd;
-            mi = iStart;
-            new CupsRemover(this, mi, mi2, 0.2f, ColumnRebuildReasons.Default);
+            removeTo = iEnd;
+            removeFrom = iStart;
+            new CupsRemover(this, removeFrom, removeTo, 0.2f, ColumnRebuildReasons.Default);
             return;
         }
     }
@@ -752,13 +751,11 @@ public class Collumn
                     CupsRemover.RemOffset(_collumn, cupId);
                 }
             }
-            int numberOfcup;
             foreach (CupGetup cupGetup in collumn._cupsGetups)
             {
                 if (cupGetup != this)
                 {
-                    numberOfcup = cupGetup.LowCupId;
-                    if (numberOfcup > cupId)
+                    if (cupGetup.LowCupId > cupId)
                     {
                         if (mode == CupGetupModes.AddCups)
                         {

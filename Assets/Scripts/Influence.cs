@@ -88,7 +88,7 @@ public class Influence : MonoBehaviour
 		}
 
 		_tr.parent = CupInfluenced.Tr;
-		_tr.localPosition = new Vector3(0, 0, -0.001f * CupInfluenced.Influences.Count);
+		_tr.localPosition = new Vector3(0, 0, Cup.ZINFLUENCES * CupInfluenced.Influences.Count);
 		_tr.localScale = CupInfluenced.Tr.localScale;
 	}
 

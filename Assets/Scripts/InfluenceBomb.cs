@@ -76,7 +76,7 @@ public class InfluenceBomb : Influence
 
 
 
-	int CheckBomb2(int i, int r)
+	int CheckBombChain(int i, int r)
 	{
 		int radiuscurr;
 
@@ -91,7 +91,7 @@ public class InfluenceBomb : Influence
 				if (isSpecial)
 				{
 					if (CupInfluenced.Col.CupsInCollumn[i + ii].CupOpt.CupType == CupTypes.Bomb)
-						i = CheckBomb2(i + ii, r); 
+						i = CheckBombChain(i + ii, r); 
 					else 
 						i += r;
 
@@ -110,7 +110,7 @@ public class InfluenceBomb : Influence
 				if (isSpecial)
 				{
 					if (CupInfluenced.Col.CupsInCollumn[i + ii].CupOpt.CupType == CupTypes.Bomb)
-						i = CheckBomb2(i + ii, r);
+						i = CheckBombChain(i + ii, r);
 					else 
 						i += r;
 
@@ -126,10 +126,10 @@ public class InfluenceBomb : Influence
 
 	void CheckBomb(int radius)
 	{
-		int di = CupInfluenced.Col.CupsInCollumn.IndexOf(CupInfluenced);
+		int ind = CupInfluenced.Col.CupsInCollumn.IndexOf(CupInfluenced);
 
-		int indMin = CheckBomb2(di, -radius) - radius;
-		int indMax = CheckBomb2(di, +radius) + radius;
+		int indMin = CheckBombChain(ind, -radius) - radius;
+		int indMax = CheckBombChain(ind, +radius) + radius;
 	
 		if (indMin <= 0) indMin = 1;
 		if (indMax >= CupInfluenced.Col.CupsInCollumn.Count) indMax = CupInfluenced.Col.CupsInCollumn.Count - 1;

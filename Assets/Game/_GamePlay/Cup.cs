@@ -338,7 +338,7 @@ public class Cup : MonoBehaviour
             {
                 if (frozen)
                 {
-                    materialExplosion = ResourceManager.MatCupsExpl[9]; // InfluenceFreeze
+                    materialExplosion = ResourceManager.MatCupsExpl[(int)CupTypes.Freeze];
                 }
                 else if (effectState)
                 {
@@ -703,7 +703,7 @@ public class Cup : MonoBehaviour
         if (cup._state == State.Explode)
             return false;
 
-        var bottoms = cup.GetUp;
+        var cupGetUp = cup.GetUp;
         var cupPos = cup.Tr.position;
         var cupPar = cup.Tr.parent;
         var cupRotInitial = cup.RotInitial;
@@ -737,7 +737,7 @@ public class Cup : MonoBehaviour
         foreach (var infl in newInfluences)
             cup.InfluenceEffect(infl);
 
-        cup.GetUp = bottoms;
+        cup.GetUp = cupGetUp;
         cup.RotInitial = cupRotInitial;
         cup.SideDeviation = cupSideDev;
         cup.Tr.position = cupPos;

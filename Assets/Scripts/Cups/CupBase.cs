@@ -64,10 +64,10 @@ public class CupBase : Cup
                     CheckPairThrow = CupTypes.MagnetNeg;
                 else if(CheckPairThrow == CupTypes.MagnetPos)
                     CheckPairThrow = CupTypes.None;
-                SprHand.MatInstantiate(ResourceManager.MatCupsHand[13], 0);
+                SprHand.MatInstantiate(ResourceManager.MatCupsHand[(int)CupTypes.MagnetNeg], 0);
                 SprHand.Scl = new Vector3(0.5f, 0.25f, 1.0f);
                 SprHand.Trn.localScale = SprHand.Scl;
-                SprFxDe.MatInstantiate(ResourceManager.MatCupsHand[13], 0);
+                SprFxDe.MatInstantiate(ResourceManager.MatCupsHand[(int)CupTypes.MagnetNeg], 0);
                 SprFxDe.Scl = SprHand.Scl;
                 SprFxDe.Trn.localScale = SprFxDe.Scl;
                 SprHand.Trn.Translate(new Vector3(-0.5f, 0.0f, 0.0f));
@@ -85,10 +85,10 @@ public class CupBase : Cup
                     CheckPairThrow = CupTypes.MagnetPos;
                 else if(CheckPairThrow == CupTypes.MagnetNeg)
                     CheckPairThrow = CupTypes.None;
-                SprHand.MatInstantiate(ResourceManager.MatCupsHand[14], 0);
+                SprHand.MatInstantiate(ResourceManager.MatCupsHand[(int)CupTypes.MagnetPos], 0);
                 SprHand.Scl = new Vector3(0.5f, 0.25f, 1.0f);
                 SprHand.Trn.localScale = SprHand.Scl;
-                SprFxDe.MatInstantiate(ResourceManager.MatCupsHand[14], 0);
+                SprFxDe.MatInstantiate(ResourceManager.MatCupsHand[(int)CupTypes.MagnetPos], 0);
                 SprFxDe.Scl = SprHand.Scl;
                 SprFxDe.Trn.localScale = SprFxDe.Scl;
                 SprHand.Trn.Translate(new Vector3(-0.5f, 0.0f, 0.0f));
@@ -119,7 +119,7 @@ public class CupBase : Cup
                 Destroy(SprExpl.Go);
                 break;
             case CupTypes.Reactor:
-                SprHand.MatInstantiate(ResourceManager.MatCupsHand[20], 0);
+                SprHand.MatInstantiate(ResourceManager.MatCupsHand[(int)CupTypes.Reactor], 0);
                 SprHand.Trn.Translate(new Vector3(0.62f, 0.07f, 0.0f));
                 Destroy(SprFxDe.Go);
 
@@ -139,9 +139,9 @@ public class CupBase : Cup
                     SprHand.Trn.localScale = SprHand.Scl;
                     HandleSide = UnityEngine.Random.Range(1, 3); // 1 - Right, 2 - Left
                     SprHand.MatInstantiate(matHandOrig, 0);
-                    SprHand.Mats[0].SetTextureScale("_MainTex", new Vector2(HandleSide == 1 ? 1.0f : -1.0f, 1.0f));
-                    SprHand.Mats[0].SetTextureOffset("_MainTex", HandleSide == 1 ? Vector2.zero : Vector2.right);
-                    SprHand.Trn.Translate(new Vector3(HandleSide == 1 ? -0.5f : 0.5f, 0.0f, 0.0f));
+                    SprHand.Mats[0].SetTextureScale("_MainTex", new Vector2((CupHandleSides)HandleSide == CupHandleSides.right ? 1.0f : -1.0f, 1.0f));
+                    SprHand.Mats[0].SetTextureOffset("_MainTex", (CupHandleSides)HandleSide == CupHandleSides.right ? Vector2.zero : Vector2.right);
+                    SprHand.Trn.Translate(new Vector3((CupHandleSides)HandleSide == CupHandleSides.right ? -0.5f : 0.5f, 0.0f, 0.0f));
                 }
                 else
                 {

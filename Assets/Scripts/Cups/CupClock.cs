@@ -16,9 +16,9 @@ public class CupClock : Cup
     protected override void BuildByCupOption()
     {
         HandleSide = UnityEngine.Random.Range(1, 3); // 1 - Right, 2 - Left
-        SprHand.Mats[0].SetTextureScale("_MainTex", new Vector2(HandleSide == 1 ? 1.0f : -1.0f, 1.0f));
-        SprHand.Mats[0].SetTextureOffset("_MainTex", HandleSide == 1 ? Vector2.zero : Vector2.right);
-        SprHand.Trn.Translate(new Vector3(HandleSide == 1 ? -0.5f : 0.5f, 0.0f, 0.0f));
+        SprHand.Mats[0].SetTextureScale("_MainTex", new Vector2((CupHandleSides)HandleSide == CupHandleSides.right ? 1.0f : -1.0f, 1.0f));
+        SprHand.Mats[0].SetTextureOffset("_MainTex", (CupHandleSides)HandleSide == CupHandleSides.right ? Vector2.zero : Vector2.right);
+        SprHand.Trn.Translate(new Vector3((CupHandleSides)HandleSide == CupHandleSides.right ? -0.5f : 0.5f, 0.0f, 0.0f));
     }
     
     protected override void Start() { base.Start(); }
