@@ -639,7 +639,7 @@ public class LevelBehaviour : MonoBehaviour
 				cup.TimerCurr -= Time.deltaTime;
 				if (cup.TimerCurr <= 0)
 				{
-					cup.TimerInit = UnityEngine.Random.Range((float)1, (float)4);
+					cup.TimerInit = UnityEngine.Random.Range(1f, 4f);
 					cup.TimerCurr = cup.TimerInit;
 				}
 				break;

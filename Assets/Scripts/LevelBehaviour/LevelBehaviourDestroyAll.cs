@@ -27,8 +27,8 @@ public class LevelBehaviourDestroyAll : LevelBehaviour
 
     private bool _leftTouchControl = false;
     private bool _rightTouchControl = false;
-    private TimeTrail goSlashTrail0;
-    private TimeTrail goSlashTrail1;
+    private TimeTrail _leftSlashTrail;
+    private TimeTrail _rightSlashTrail;
 
 
     private Collumn _cupColumn = null;
@@ -72,11 +72,11 @@ public class LevelBehaviourDestroyAll : LevelBehaviour
 
                     Vector3 v = touchInfo.PosEnd;
                     v.z = -4.5f;
-                    if (goSlashTrail0 != null)
-                        goSlashTrail0.Emit = false;
-                    goSlashTrail0 = (Instantiate(Main.Instance.SlashTrail, v, Quaternion.identity) as GameObject).GetComponent<TimeTrail>();
+                    if (_leftSlashTrail != null)
+                        _leftSlashTrail.Emit = false;
+                    _leftSlashTrail = (Instantiate(Main.Instance.SlashTrail, v, Quaternion.identity) as GameObject).GetComponent<TimeTrail>();
 
-                    goSlashTrail0.material.SetColor("_TintColor", Levels.WorldCurrent != null ? Levels.WorldCurrent.TrailClr : Color.magenta);
+                    _leftSlashTrail.material.SetColor("_TintColor", Levels.WorldCurrent != null ? Levels.WorldCurrent.TrailClr : Color.magenta);
                 }
             }
             else
@@ -89,11 +89,11 @@ public class LevelBehaviourDestroyAll : LevelBehaviour
 
                     Vector3 v = touchInfo.PosEnd;
                     v.z = -4.5f;
-                    if (goSlashTrail1 != null)
-                        goSlashTrail1.Emit = false;
-                    goSlashTrail1 = (Instantiate(Main.Instance.SlashTrail, v, Quaternion.identity) as GameObject).GetComponent<TimeTrail>();
+                    if (_rightSlashTrail != null)
+                        _rightSlashTrail.Emit = false;
+                    _rightSlashTrail = (Instantiate(Main.Instance.SlashTrail, v, Quaternion.identity) as GameObject).GetComponent<TimeTrail>();
 
-                    goSlashTrail1.material.SetColor("_TintColor", Levels.WorldCurrent != null ? Levels.WorldCurrent.TrailClr : Color.magenta);
+                    _rightSlashTrail.material.SetColor("_TintColor", Levels.WorldCurrent != null ? Levels.WorldCurrent.TrailClr : Color.magenta);
                 }
             }
         }
@@ -108,11 +108,11 @@ public class LevelBehaviourDestroyAll : LevelBehaviour
 
         if (touchInfo == _leftTouchInfo)
         {
-            if (goSlashTrail0 != null)
+            if (_leftSlashTrail != null)
             {
                 Vector3 v = _leftTouchInfo.PosEnd;
                 v.z = -4.5f;
-                goSlashTrail0.Tr.position = v;
+                _leftSlashTrail.Tr.position = v;
             }
 
             int cupTapInd;
@@ -134,11 +134,11 @@ public class LevelBehaviourDestroyAll : LevelBehaviour
         }
         if (touchInfo == _rightTouchInfo)
         {
-            if (goSlashTrail1 != null)
+            if (_rightSlashTrail != null)
             {
                 Vector3 v = _rightTouchInfo.PosEnd;
                 v.z = -4.5f;
-                goSlashTrail1.Tr.position = v;
+                _rightSlashTrail.Tr.position = v;
             }
 
             int cupTapInd;
@@ -166,15 +166,15 @@ public class LevelBehaviourDestroyAll : LevelBehaviour
         {
             _leftTouchControl = false;
             _leftTouchInfo = null;
-            if (goSlashTrail0 != null)
-                goSlashTrail0.Emit = false;
+            if (_leftSlashTrail != null)
+                _leftSlashTrail.Emit = false;
         }
         if (touchInfo == _rightTouchInfo)
         {
             _rightTouchControl = false;
             _rightTouchInfo = null;
-            if (goSlashTrail1 != null)
-                goSlashTrail1.Emit = false;
+            if (_rightSlashTrail != null)
+                _rightSlashTrail.Emit = false;
         }
     }
 
@@ -206,7 +206,7 @@ public class LevelBehaviourDestroyAll : LevelBehaviour
         _cupColumn.MovementsFinished += CupColumn_MovementsFinished;
 
         // Add starting cups
-        _cupColumn.AddCupsByAmountForMode(Levels.LevelCurrent.CountCupStart, 0);
+        _cupColumn.AddCupsByAmountForMode(Levels.LevelCurrent.CountCupStart, (int)CupGetNewTypeMode.Collumn);
 
         // Add hippo
         _hippo = (CupChar)Cup.CreateCup(Levels.CupOption.ReturnCupOptionByCupType(CupTypes.Hippo)); // CupChar
@@ -227,7 +227,7 @@ public class LevelBehaviourDestroyAll : LevelBehaviour
         _trRightPlate = _goGUILevelTyped.FindChild("PlateSmallRight");
         if (totalCupsForThrow != 0)
         {
-            _leftCup = Cup.CreateCup(null, 2);
+            _leftCup = Cup.CreateCup(null, (int)CupGetNewTypeMode.Left);
             if (_leftCup != null)
             {
                 totalCupsForThrow--;
@@ -238,7 +238,7 @@ public class LevelBehaviourDestroyAll : LevelBehaviour
 
         if (totalCupsForThrow != 0)
         {
-            _rightCup = Cup.CreateCup(null, 3);
+            _rightCup = Cup.CreateCup(null, (int)CupGetNewTypeMode.Right);
             if (_rightCup != null)
             {
                 totalCupsForThrow--;
@@ -381,7 +381,7 @@ public class LevelBehaviourDestroyAll : LevelBehaviour
                             Cup.CupTypesNotAllow.Add(_rightCup.CupOpt.CupType);
                         }
 
-                        _leftCup = Cup.CreateCup(cupOpt, 2);
+                        _leftCup = Cup.CreateCup(cupOpt, (int)CupGetNewTypeMode.Left);
                         if (_leftCup != null)
                         {
                             totalCupsForThrow--;
@@ -434,7 +434,7 @@ public class LevelBehaviourDestroyAll : LevelBehaviour
                             Cup.CupTypesNotAllow.Add(_leftCup.CupOpt.CupType);
                         }
 
-                        _rightCup = Cup.CreateCup(cupOpt, 3);
+                        _rightCup = Cup.CreateCup(cupOpt, (int)CupGetNewTypeMode.Right);
                         if (_rightCup != null)
                         {
                             totalCupsForThrow--;
@@ -469,7 +469,7 @@ public class LevelBehaviourDestroyAll : LevelBehaviour
         {
             Cup.CupTypesNotAllow.Add(_cupColumn.CupsInCollumn[toPosIndex].CupOpt.CupType);
         }
-        Cup cup = Cup.CreateCup(null, 1);
+        Cup cup = Cup.CreateCup(null, (int)CupGetNewTypeMode.Timer);
         if (cup == null)
         {
             return;
@@ -539,10 +539,6 @@ public class LevelBehaviourDestroyAll : LevelBehaviour
         Main.CamTargetLerpPos.z = -5;
         Main.CamTargetLerpPos.x = 0;
         Main.CamTransform.position = Vector3.Lerp(Main.CamTransform.position, Main.CamTargetLerpPos, Time.deltaTime * 3.0f);
-
-        Vector3 camTrans = Main.CamTransform.position;
-        camTrans.z = 0;
-
 
         if (_leftCup != null && _leftCup.Col == null)
         {
@@ -742,16 +738,16 @@ public class LevelBehaviourDestroyAll : LevelBehaviour
                 break;
             case Collumn.ColumnRebuildReasons.Default:
                 Main.SoundPlay(ResourceManager.AudioCupBrk);
-                byte amonutForState = 2;
+                byte hippoMode = 2;
                 if (cupRem.CupCount > 4)
                 {
-                    amonutForState = 0;
+                    hippoMode = 0;
                     if (cupRem.CupCount > 5)
                     {
-                        amonutForState = 1;
+                        hippoMode = 1;
                     }
                 }
-                _hippo.Enjoy(amonutForState);
+                _hippo.Enjoy(hippoMode);
                 break;
             case Collumn.ColumnRebuildReasons.Bomb:
                 Main.SoundPlay(Main.Instance.audioBombBreak);
@@ -849,8 +845,6 @@ public class LevelBehaviourDestroyAll : LevelBehaviour
 
     protected override void OnCupUpdate(Cup cup)
     {
-        CupTypes type = cup.CupOpt.CupType;
-
         base.OnCupUpdate(cup);
     }
 
@@ -863,11 +857,11 @@ public class LevelBehaviourDestroyAll : LevelBehaviour
                 switch (param.Key)
                 {
                     case "cup":
-                        string[] param1 = param.Value.Split(' ');
-                        float probability = float.Parse(param1[0], CultureInfo.InvariantCulture);
+                        string[] cupValues = param.Value.Split(' ');
+                        float probability = float.Parse(cupValues[0], CultureInfo.InvariantCulture);
                         if (probability > Random.value)
                         {
-                            int cupIndex = int.Parse(param1[1], CultureInfo.InvariantCulture);
+                            int cupIndex = int.Parse(cupValues[1], CultureInfo.InvariantCulture);
                             foreach (var cupOption in Levels.LevelCurrent.CurrentCupsForCreate)
                             {
                                 if (cupOption.CupTypeInt == cupIndex)
@@ -879,11 +873,11 @@ public class LevelBehaviourDestroyAll : LevelBehaviour
                         break;
 
                     case "cupForced":
-                        string[] param2 = param.Value.Split(' ');
-                        float probability2 = float.Parse(param2[0], CultureInfo.InvariantCulture);
-                        if (probability2 > Random.value)
+                        string[] forcedValues = param.Value.Split(' ');
+                        float forcedProbability = float.Parse(forcedValues[0], CultureInfo.InvariantCulture);
+                        if (forcedProbability > Random.value)
                         {
-                            int cupIndex = int.Parse(param2[1], CultureInfo.InvariantCulture);
+                            int cupIndex = int.Parse(forcedValues[1], CultureInfo.InvariantCulture);
                             return Levels.CupOption.ReturnCupOptionByCupTypeInt(cupIndex);
                         }
                         break;

@@ -12,7 +12,7 @@ public class LevelBehaviourNoFail : LevelBehaviour
     private int _comboCount;
     private int totalComboCount;
     private int totalCupsDeleted;
-    private Levels.LevelNoFail _lvlDA;
+    private Levels.LevelNoFail _lvlNF;
     private Collumn _cupColumn;
     private readonly Vector3 collumnPosition = new Vector3(0f, -2f, 2f);
 
@@ -107,14 +107,14 @@ public class LevelBehaviourNoFail : LevelBehaviour
 
         Cup.CheckPairThrow = CupTypes.None;
 
-        _lvlDA = (Levels.LevelNoFail)Levels.LevelCurrent;
+        _lvlNF = (Levels.LevelNoFail)Levels.LevelCurrent;
 
         _cupColumn = new Collumn(collumnPosition, 0.3f);
         _cupColumn.Rebuild += CupColumn_Rebuild;
         _cupColumn.RebuildBeforeCupRem += CupColumn_RebuildBeforeCupRem;
         _cupColumn.RebuildAfterCupRem += CupColumn_RebuildAfterCupRem;
         _cupColumn.MovementsFinished += CupColumn_MovementsFinished;
-        _cupColumn.AddCupsByAmountForMode(Levels.LevelCurrent.CountCupStart, 0);
+        _cupColumn.AddCupsByAmountForMode(Levels.LevelCurrent.CountCupStart, (int)CupGetNewTypeMode.Collumn);
         _hippo = (CupChar)Cup.CreateCup(Levels.CupOption.ReturnCupOptionByCupType(CupTypes.Hippo));
         _cupColumn.AddCup(_hippo);
 
@@ -257,7 +257,7 @@ public class LevelBehaviourNoFail : LevelBehaviour
     {
         if (toPosIndex == -1)
         {
-            toPosIndex = _lvlDA.FixedCupSetPosition
+            toPosIndex = _lvlNF.FixedCupSetPosition
                 ? _cupColumn.Count - 1
                 : UnityEngine.Random.Range(1, _cupColumn.Count);
         }
@@ -272,7 +272,7 @@ public class LevelBehaviourNoFail : LevelBehaviour
             Cup.CupTypesNotAllow.Add(_cupColumn.CupsInCollumn[toPosIndex + 1].CupOpt.CupType);
         }
 
-        var cup = Cup.CreateCup(null, 1);
+        var cup = Cup.CreateCup(null, (int)CupGetNewTypeMode.Timer);
         if (cup == null)
             return;
 
@@ -680,8 +680,6 @@ public class LevelBehaviourNoFail : LevelBehaviour
 
     protected override void OnCupUpdate(Cup cup)
     {
-        CupTypes cupType = cup.CupOpt.CupType;
-
         base.OnCupUpdate(cup);
     }
 

@@ -29,11 +29,11 @@ public class LevelBehaviourTwoCollumns: LevelBehaviour {
     //**game 1st lvl
     private int totalCupsDeleted; // = 0
 
-    private Levels.LevelTwoCollumns _lvlDA;
+    private Levels.LevelTwoCollumns _lvlTC;
 
     //cur environment
-    private TimeTrail goSlashTrail0;
-    private TimeTrail goSlashTrail1;
+    private TimeTrail _leftSlashTrail;
+    private TimeTrail _rightSlashTrail;
 
     private Collumn _cupColumn1;
     private Collumn _cupColumn2;
@@ -60,11 +60,11 @@ public class LevelBehaviourTwoCollumns: LevelBehaviour {
 
                     var pos = touchInfo.PosEnd;
                     pos.z = -4.5f;
-                    if (goSlashTrail0 != null) {
-                        goSlashTrail0.Emit = false;
+                    if (_leftSlashTrail != null) {
+                        _leftSlashTrail.Emit = false;
                     }
-                    goSlashTrail0 = ((GameObject)Instantiate(Main.Instance.SlashTrail, pos, Quaternion.identity)).GetComponent<TimeTrail>();
-                    goSlashTrail0.material.SetColor("_TintColor", Levels.WorldCurrent != null ? Levels.WorldCurrent.TrailClr : Color.magenta);
+                    _leftSlashTrail = ((GameObject)Instantiate(Main.Instance.SlashTrail, pos, Quaternion.identity)).GetComponent<TimeTrail>();
+                    _leftSlashTrail.material.SetColor("_TintColor", Levels.WorldCurrent != null ? Levels.WorldCurrent.TrailClr : Color.magenta);
                 }
             } else { //right
                 if (!_rightTouchControl) {
@@ -73,11 +73,11 @@ public class LevelBehaviourTwoCollumns: LevelBehaviour {
 
                     var pos = touchInfo.PosEnd;
                     pos.z = -4.5f;
-                    if (goSlashTrail1 != null) {
-                        goSlashTrail1.Emit = false;
+                    if (_rightSlashTrail != null) {
+                        _rightSlashTrail.Emit = false;
                     }
-                    goSlashTrail1 = ((GameObject)Instantiate(Main.Instance.SlashTrail, pos, Quaternion.identity)).GetComponent<TimeTrail>();
-                    goSlashTrail1.material.SetColor("_TintColor", Levels.WorldCurrent != null ? Levels.WorldCurrent.TrailClr : Color.magenta);
+                    _rightSlashTrail = ((GameObject)Instantiate(Main.Instance.SlashTrail, pos, Quaternion.identity)).GetComponent<TimeTrail>();
+                    _rightSlashTrail.material.SetColor("_TintColor", Levels.WorldCurrent != null ? Levels.WorldCurrent.TrailClr : Color.magenta);
                 }
             }
         }
@@ -88,10 +88,10 @@ public class LevelBehaviourTwoCollumns: LevelBehaviour {
 
             //res throw for left collumn
             if (_leftTouchInfo == touchInfo) {
-                if (goSlashTrail0 != null) {
+                if (_leftSlashTrail != null) {
                     Vector3 v = _leftTouchInfo.PosEnd;
                     v.z = -4.5f;
-                    goSlashTrail0.Tr.position = v;
+                    _leftSlashTrail.Tr.position = v;
                 }
 
                 if (_leftTouchCupStart == -1) { //start cup not found yet
@@ -119,10 +119,10 @@ public class LevelBehaviourTwoCollumns: LevelBehaviour {
             //res throw for right collumn
             if (_rightTouchInfo == touchInfo) {
 
-                if (goSlashTrail1 != null) {
+                if (_rightSlashTrail != null) {
                     Vector3 v = _rightTouchInfo.PosEnd;
                     v.z = -4.5f;
-                    goSlashTrail1.Tr.position = v;
+                    _rightSlashTrail.Tr.position = v;
                 }
 
                 if (_rightTouchCupStart == -1) { //start cup not found yet
@@ -152,16 +152,16 @@ public class LevelBehaviourTwoCollumns: LevelBehaviour {
             _leftTouchControl = false;
             _leftTouchInfo = null;
             _leftTouchCupStart = -1;
-            if (goSlashTrail0 != null) {
-                goSlashTrail0.Emit = false;
+            if (_leftSlashTrail != null) {
+                _leftSlashTrail.Emit = false;
             }
         }
         if (touchInfo == _rightTouchInfo) {
             _rightTouchControl = false;
             _rightTouchInfo = null;
             _rightTouchCupStart = -1;
-            if (goSlashTrail1 != null) {
-                goSlashTrail1.Emit = false;
+            if (_rightSlashTrail != null) {
+                _rightSlashTrail.Emit = false;
             }
         }
     }
@@ -188,14 +188,14 @@ public class LevelBehaviourTwoCollumns: LevelBehaviour {
 
         Cup.CheckPairThrow = CupTypes.None;
 
-        _lvlDA = (Levels.LevelTwoCollumns)Levels.LevelCurrent;
+        _lvlTC = (Levels.LevelTwoCollumns)Levels.LevelCurrent;
 
         _cupColumn1 = new Collumn(collumn1Position, 0.1f);
         _cupColumn1.Rebuild += CupColumn_Rebuild;
         _cupColumn1.RebuildBeforeCupRem += CupColumn_RebuildBeforeCupRem;
         _cupColumn1.RebuildAfterCupRem += CupColumn_RebuildAfterCupRem;
         _cupColumn1.MovementsFinished += CupColumn_MovementsFinished;
-        _cupColumn1.AddCupsByAmountForMode(_lvlDA.Collumn1Height, 0);
+        _cupColumn1.AddCupsByAmountForMode(_lvlTC.Collumn1Height, (int)CupGetNewTypeMode.Collumn1);
         _hippo = (CupChar)Cup.CreateCup(Levels.CupOption.ReturnCupOptionByCupType(CupTypes.Hippo, false), 0);
         _cupColumn1.AddCup(_hippo, 0);
         if (Config.StatTopCollumnLength < _cupColumn1.Count - 1) {
@@ -207,7 +207,7 @@ public class LevelBehaviourTwoCollumns: LevelBehaviour {
         _cupColumn2.RebuildBeforeCupRem += CupColumn_RebuildBeforeCupRem;
         _cupColumn2.RebuildAfterCupRem += CupColumn_RebuildAfterCupRem;
         _cupColumn2.MovementsFinished += CupColumn_MovementsFinished;
-        _cupColumn2.AddCupsByAmountForMode(_lvlDA.Collumn2Height, 1);
+        _cupColumn2.AddCupsByAmountForMode(_lvlTC.Collumn2Height, (int)CupGetNewTypeMode.Collumn2);
         _hippo2 = (CupChar)Cup.CreateCup(Levels.CupOption.ReturnCupOptionByCupType(CupTypes.Hippo, false), 0);
         _cupColumn2.AddCup(_hippo2, 0);
         if (Config.StatTopCollumnLength < _cupColumn2.Count - 1) {
@@ -345,7 +345,7 @@ public class LevelBehaviourTwoCollumns: LevelBehaviour {
         Collumn col = UnityEngine.Random.value < 0.5f ? _cupColumn1 : _cupColumn2;
 
         if (toPosIndex == -1)
-            toPosIndex = (_lvlDA.FixedCupSetPosition) ? col.Count : UnityEngine.Random.Range(1, col.Count);
+            toPosIndex = (_lvlTC.FixedCupSetPosition) ? col.Count : UnityEngine.Random.Range(1, col.Count);
 
         if (toPosIndex > 1) {
             Cup.CupTypesNotAllow.Add(col.CupsInCollumn[toPosIndex - 1].CupOpt.CupType);
@@ -478,10 +478,10 @@ public class LevelBehaviourTwoCollumns: LevelBehaviour {
         totalCupsDeleted += cupRem.CupCount;
 
         //##Coin spawn
-        Vector3 pos1 = collumn.CupsInCollumn[cupRem.StartRange].Tr.position - collumn.CupsInCollumn[cupRem.EndRange].Tr.position;
-        pos1 *= 0.5f;
-        pos1 = pos1 + collumn.CupsInCollumn[cupRem.EndRange].Tr.position;
-        pos1.z = -3f;
+        Vector3 spawnPos = collumn.CupsInCollumn[cupRem.StartRange].Tr.position - collumn.CupsInCollumn[cupRem.EndRange].Tr.position;
+        spawnPos *= 0.5f;
+        spawnPos = spawnPos + collumn.CupsInCollumn[cupRem.EndRange].Tr.position;
+        spawnPos.z = -3f;
 
         if (Levels.WorldCurrent.IsMultilevel) {
             switch (cupRem.Reason) {
@@ -489,17 +489,17 @@ public class LevelBehaviourTwoCollumns: LevelBehaviour {
                     break;
                 case Collumn.ColumnRebuildReasons.Default:
                     if (cupRem.CupCount > 3) {
-                        Coin.CreateCoin(pos1);
+                        Coin.CreateCoin(spawnPos);
                     }
                     break;
                 case Collumn.ColumnRebuildReasons.Bomb:
                     if (cupRem.CupCount > 3) {
-                        Coin.CreateCoin(pos1);
+                        Coin.CreateCoin(spawnPos);
                     }
                     break;
                 case Collumn.ColumnRebuildReasons.BombTap:
                     if (cupRem.CupCount > 3) {
-                        Coin.CreateCoin(pos1);
+                        Coin.CreateCoin(spawnPos);
                     }
                     break;
                 case Collumn.ColumnRebuildReasons.Freeze:
@@ -507,12 +507,12 @@ public class LevelBehaviourTwoCollumns: LevelBehaviour {
                     break;
                 case Collumn.ColumnRebuildReasons.Magnet:
                     if (cupRem.CupCount > 3) {
-                        Coin.CreateCoin(pos1);
+                        Coin.CreateCoin(spawnPos);
                     }
                     break;
                 case Collumn.ColumnRebuildReasons.Reactor:
                     if (cupRem.CupCount > 3) {
-                        Coin.CreateCoin(pos1);
+                        Coin.CreateCoin(spawnPos);
                     }
                     break;
                 case Collumn.ColumnRebuildReasons.Totem:
@@ -523,7 +523,7 @@ public class LevelBehaviourTwoCollumns: LevelBehaviour {
                     break;
                 case Collumn.ColumnRebuildReasons.ClockLast:
                     if (cupRem.CupCount > 3) {
-                        Coin.CreateCoin(pos1);
+                        Coin.CreateCoin(spawnPos);
                     }
                     break;
             }
@@ -541,9 +541,9 @@ public class LevelBehaviourTwoCollumns: LevelBehaviour {
                 spr.SizeMax = new Vector2(4.0f, 0.5f);
                 spr.Timer = 0.5f;
                 _goIngameWord.transform.parent = Main.CamTransform;
-                _goIngameWord.transform.localPosition = new Vector3(0, pos1.y - Main.CamTransform.position.y, 0.5f);
-                SpriteMover spr1 = _goIngameWord.AddComponent<SpriteMover>();
-                spr1.EndPos = new Vector3(0, _goIngameWord.transform.localPosition.y + 0.3f, 0.5f);
+                _goIngameWord.transform.localPosition = new Vector3(0, spawnPos.y - Main.CamTransform.position.y, 0.5f);
+                SpriteMover sprMoverWord = _goIngameWord.AddComponent<SpriteMover>();
+                sprMoverWord.EndPos = new Vector3(0, _goIngameWord.transform.localPosition.y + 0.3f, 0.5f);
                 spr.MatCreate("Unlit/UnlitAlphaColored", 0);
                 if (Levels.WorldCurrent.IsMultilevel) { spr.Mats[0].mainTexture = Resources.Load<Texture>("Textures/words/" + rnd); }
                 else { spr.Mats[0].mainTexture = Resources.Load<Texture>("Textures/words/relax/" + rnd); }
@@ -578,10 +578,10 @@ public class LevelBehaviourTwoCollumns: LevelBehaviour {
         Config.ScoresCurrent += addScores;
         Main._scoreCounter.Value = Config.ScoresCurrent;
         if (Levels.WorldCurrent.IsMultilevel) {
-            pos1.z = -2.5f;
-            var go1 = (GameObject)Instantiate(Main.Instance.ScoreBoard, pos1, Quaternion.Euler(0, 0, UnityEngine.Random.value * 60 - 30));
-            var sbrd = go1.GetComponent<ScoreBoard>();
-            sbrd.Value = addScores.ToString(CultureInfo.InvariantCulture);
+            spawnPos.z = -2.5f;
+            var go = (GameObject)Instantiate(Main.Instance.ScoreBoard, spawnPos, Quaternion.Euler(0, 0, UnityEngine.Random.value * 60 - 30));
+            var sb = go.GetComponent<ScoreBoard>();
+            sb.Value = addScores.ToString(CultureInfo.InvariantCulture);
         }
 
         //##hippo and sound feeling
@@ -590,14 +590,14 @@ public class LevelBehaviourTwoCollumns: LevelBehaviour {
                 break;
             case Collumn.ColumnRebuildReasons.Default:
                 Main.SoundPlay(ResourceManager.AudioCupBrk, false);
-                byte fr = 2;
+                byte hippoMode = 2;
                 if (cupRem.CupCount > 4) {
-                    fr = 0;
+                    hippoMode = 0;
                 }
                 if (cupRem.CupCount > 5) {
-                    fr = 1;
+                    hippoMode = 1;
                 }
-                _hippo.Enjoy(fr);
+                _hippo.Enjoy(hippoMode);
                 break;
             case Collumn.ColumnRebuildReasons.Bomb:
                 Main.SoundPlay(Main.Instance.audioBombBreak, false);
@@ -653,8 +653,7 @@ public class LevelBehaviourTwoCollumns: LevelBehaviour {
         if (cup.CupOpt.CupType == CupTypes.Question) {
             int collIndex = cup.Col == _cupColumn1 ? 0 : (cup.Col == _cupColumn2 ? 1 : 2);
             Cup.CupTypesNotAllow.Add(CupTypes.Question);
-            bool anim = Cup.ChangeCup(ref cup, Cup.GetNewCupType(collIndex));
-            if (anim) {
+            if (Cup.ChangeCup(ref cup, Cup.GetNewCupType(collIndex))) {
                 Main.SoundPlay(Main.Instance.audioChamelionExpl, false);
             }
         }
