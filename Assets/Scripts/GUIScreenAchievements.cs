@@ -35,16 +35,16 @@ public class GUIScreenAchievements : MonoBehaviour {
 	}
 
 	private void	CreateButtonAchiev(Achievements.Achievement achiv) {
-		Transform _tr = ((GameObject)Instantiate(Resources.Load("Prefabs/ButtonAchiev", typeof(GameObject)))).transform;
-		_tr.FindChild("name").GetComponent<TextMesh>().text = achiv.StrName;
-		_tr.FindChild("info").GetComponent<TextMesh>().text = achiv.StrInfo;
-		scrollerAchi.AddObject(_tr);
-		Sprite  sprAchiv = _tr.FindChild("icn").GetComponent<Sprite>();
+		Transform tr = ((GameObject)Instantiate(Resources.Load("Prefabs/ButtonAchiev", typeof(GameObject)))).transform;
+		tr.FindChild("name").GetComponent<TextMesh>().text = achiv.StrName;
+		tr.FindChild("info").GetComponent<TextMesh>().text = achiv.StrInfo;
+		scrollerAchi.AddObject(tr);
+		Sprite  sprAchiv = tr.FindChild("icn").GetComponent<Sprite>();
 		int numAchiev = achiv.N;
 		sprAchiv.MatCreate("Unlit/UnlitAlphaColored");
 		sprAchiv.Mats[0].mainTexture = Achievements.GetAtlas(ref numAchiev);
 		sprAchiv.Mats[0].mainTextureScale = new Vector2(1.0f / Achievements.SizePerAtlasX, 1.0f / Achievements.SizePerAtlasY);
-		sprAchiv.Mats[0].mainTextureOffset = new Vector2(0, 1.0f - 1.0f / Plates.SizePerAtlasY);
+		sprAchiv.Mats[0].mainTextureOffset = new Vector2(0, 1.0f - 1.0f / Achievements.SizePerAtlasY);
 		sprAchiv.AnimAdd(0, Sprite.AnimModes.JumpToFrame, 0, numAchiev);
 
 		if (!achiv.Reached) {
@@ -52,7 +52,7 @@ public class GUIScreenAchievements : MonoBehaviour {
 			sprAchiv.MatColorUpdate(0);
 		}
 		if (!achiv.Reached || (achiv.Reached && achiv.WasViewed))
-			_tr.FindChild("newMark").gameObject.SetActive(false);
+			tr.FindChild("newMark").gameObject.SetActive(false);
 	
 	}
 }

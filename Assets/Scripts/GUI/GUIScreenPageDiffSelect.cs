@@ -33,7 +33,7 @@ public class GUIScreenPageDiffSelect : GUIScreenPage
       btn.UserData = Levels.WorldCurrent.LevelsInWorld[i];
 
       int bestScore = Levels.WorldCurrent.LevelsInWorld[i].ScoreBest;
-      if (bestScore == -1)
+      if (bestScore == Levels.Level.DEFAULTSCORE)
       {
         btn.Tr.FindChild("s").gameObject.SetActive(false);
       }

@@ -86,8 +86,7 @@ public class GUIScreenPageSelectLevel : GUIScreenPage
           if (btnLevel.Opened)
           {
             sprname = "opened";
-            int i_ = btnLevel.Level.CheckStars();
-            switch (i_)
+            switch (btnLevel.Level.CheckStars())
             {
               case 1:
                 sprname = "bronze";

@@ -112,8 +112,8 @@ public class GUIScreenLvlWin : MonoBehaviour
         int time = Mathf.FloorToInt(Config.TimeOnLevel);
         int starCount = Levels.LevelCurrent.CheckStarsByVals(Config.ScoresCurrent, Config.TimeOnLevel);
 
-        _tr.FindChild("TimeMinutes").GetComponent<TextMesh>().text = ((int)(time / 60)).ToString(CultureInfo.InvariantCulture);
-        _tr.FindChild("TimeSeconds").GetComponent<TextMesh>().text = ((int)(time % 60)).ToString(CultureInfo.InvariantCulture);
+        _tr.FindChild("TimeMinutes").GetComponent<TextMesh>().text = (time / 60).ToString(CultureInfo.InvariantCulture);
+        _tr.FindChild("TimeSeconds").GetComponent<TextMesh>().text = (time % 60).ToString(CultureInfo.InvariantCulture);
         
         bool hideNextLevelBtn = false;
         if (Levels.LevelCurrent.N == Levels.WorldCurrent.TotalStoryLevelsInWorld - 1)
@@ -131,7 +131,7 @@ public class GUIScreenLvlWin : MonoBehaviour
         if (hideNextLevelBtn || !Levels.WorldCurrent.IsMultilevel || starCount == 0 || Levels.WorldCurrent.LevelsInWorld.Count == 1)
             _tr.FindChild("btnNext").gameObject.SetActive(false);
 
-        bool isFirst = Levels.LevelCurrent.ScoreBest == -1;
+        bool isFirst = Levels.LevelCurrent.ScoreBest == Levels.Level.DEFAULTSCORE;
         if (Levels.LevelCurrent.ScoreBest < Config.ScoresCurrent || isFirst)
         {
             if (Config.StatTopHighscore < Config.ScoresCurrent)
@@ -139,7 +139,7 @@ public class GUIScreenLvlWin : MonoBehaviour
             _isNewRecord |= !isFirst;
             Levels.LevelCurrent.ScoreBest = Config.ScoresCurrent;
         }
-        isFirst = Levels.LevelCurrent.TimeBest == -1;
+        isFirst = Levels.LevelCurrent.TimeBest == Levels.Level.DEFAULTTIME;
         if (Levels.LevelCurrent.TimeBest > time || isFirst)
         {
             _isNewRecord |= !isFirst;
@@ -343,17 +343,17 @@ public class GUIScreenLvlWin : MonoBehaviour
         else if (lines.Count > 0)
         {
             StringBuilder sb = new StringBuilder("select+id,name+from+profile+where+");
-            bool two = false;
+            bool needSeparator = false;
             foreach (string[] line in lines)
             {
                 HSData _hsData = new HSData {UserName = line[0], Score = line[2], Time = line[3]};
                 _names.Add(line[0], _hsData);
                 if (FacebookUIManagerSkyCups.Me == null || (FacebookUIManagerSkyCups.Me != null && line[0] != FacebookUIManagerSkyCups.Me.id))
                 {
-                    if (two)
+                    if (needSeparator)
                         sb.Append("+or+");
                     else
-                        two = true;
+                        needSeparator = true;
                     sb.Append("id=");
                     sb.Append(line[0]);
                 }
@@ -467,16 +467,16 @@ public class GUIScreenLvlWin : MonoBehaviour
             Debug.LogWarning("OnGetFriends : Unable to fetch friends.");
             return;
         }
-        bool two = false;
+        bool needSeparator = false;
         StringBuilder sb = new StringBuilder();
         Debug.LogWarning("LvlWin :: OnGetFriends :: Count=" + obj.data.Count);
         foreach (var item in obj.data)
         {
             _friends.Add(item.id, item.name);
-            if (two)
+            if (needSeparator)
                 sb.Append(',');
             else
-                two = true;
+                needSeparator = true;
             sb.Append(item.id);
         }
         if (sb.Length == 0)

@@ -123,7 +123,7 @@ public class PlateShop : GUIScreenPage
         _selection = _scroller.TrSlider.FindChild("Selection");
 
         int count = Mathf.CeilToInt(Plates.PlateDescriptions.Count / (float)_objectsPerPage);
-        byte creature = 0;
+        byte plateIndex = 0;
         _objectsPerLine = (int)Mathf.Sqrt(_objectsPerPage);
 
         for (int i = 0; i < count; i++)
@@ -133,13 +133,13 @@ public class PlateShop : GUIScreenPage
 
             for (int j = 0; j < _objectsPerPage; j++)
             {
-                if (creature >= Plates.PlateDescriptions.Count) break;
+                if (plateIndex >= Plates.PlateDescriptions.Count) break;
                 Transform ins = new GameObject("plate").transform;
                 ins.parent = tr;
                 ins.localPosition = new Vector3((j % _objectsPerLine - 0.5f) * _platesDensity.x, ((j / _objectsPerLine) - 0.5f) * (-_platesDensity.y), 0);
 
                 Plate cur = ins.gameObject.AddComponent<Plate>();
-                cur.I = creature;
+                cur.I = plateIndex;
                 Sprite spr = ins.gameObject.AddComponent<Sprite>();
                 spr.Size = new Vector2(1.4f, 0.7f);
 
@@ -157,7 +157,7 @@ public class PlateShop : GUIScreenPage
 
                 cur.Reinit();
 
-                creature++;
+                plateIndex++;
             }
         }
 
@@ -196,9 +196,9 @@ public class PlateShop : GUIScreenPage
 
         foreach (Button btn in _platesBtns)
         {
-            Plate cup = (Plate)btn.UserData;
-            Plates.PlateDescription desc = Plates.PlateDescriptions[cup.I];
-            Sprite spr = cup.GetComponent<Sprite>(); 
+            Plate plate = (Plate)btn.UserData;
+            Plates.PlateDescription desc = Plates.PlateDescriptions[plate.I];
+            Sprite spr = plate.GetComponent<Sprite>(); 
 
             if (desc.Price <= Config.GameCoinCount || desc.Reached) spr.clrs[0] = Color.white;
             else spr.clrs[0] = new Color(0.1f, 0.1f, 0.1f, 0.8f);
@@ -207,10 +207,10 @@ public class PlateShop : GUIScreenPage
             if (desc.Reached)
             {
                 Sprite sprCheck = ((GameObject)Instantiate(_sprCheck)).GetComponent<Sprite>();
-                sprCheck.Trn.parent = cup.transform;
+                sprCheck.Trn.parent = plate.transform;
                 sprCheck.Trn.localPosition = new Vector3(0.5f, 0.2f, -0.1f);
 
-                _checks.Add(cup.I, sprCheck);
+                _checks.Add(plate.I, sprCheck);
             }
         }
 

@@ -48,7 +48,7 @@ public class GUIScreenPageAchievements : GUIScreenPage
         spriteAchiv.MatCreate("Unlit/UnlitAlphaColored", 0);
         spriteAchiv.Mats[0].mainTexture = Achievements.GetAtlas(ref num);
         spriteAchiv.Mats[0].mainTextureScale = new Vector2(1f / Achievements.SizePerAtlasX, 1f / Achievements.SizePerAtlasY);
-        spriteAchiv.Mats[0].mainTextureOffset = new Vector2(0, 1 - 1f / Plates.SizePerAtlasY);
+        spriteAchiv.Mats[0].mainTextureOffset = new Vector2(0, 1 - 1f / Achievements.SizePerAtlasY);
         spriteAchiv.AnimAdd(0, Sprite.AnimModes.JumpToFrame, 0, num);
         if (!achiv.Reached)
         {
