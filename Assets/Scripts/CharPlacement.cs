@@ -31,11 +31,11 @@ public class CharPlacement : MonoBehaviour
 		CupChar.CupCharChanged += OnCharChange;
 		Cup.CupDelete += OnCupDelete;
 
-		var go = Cup.CreateCup(Levels.CupOption.ReturnCupOptionByCupType(CupTypes.Hippo, false), 0);
-		var obj = go.transform;
-		obj.parent = _tr;
-		obj.localPosition = Vector3.zero;
-		Character = obj.GetComponent<CupChar>();
+		var cup = Cup.CreateCup(Levels.CupOption.ReturnCupOptionByCupType(CupTypes.Hippo, false), 0);
+		var trCup = cup.transform;
+		trCup.parent = _tr;
+		trCup.localPosition = Vector3.zero;
+		Character = trCup.GetComponent<CupChar>();
 	}
 
 	void OnCharChange(CupChar cupChar)
@@ -66,11 +66,11 @@ public class CharPlacement : MonoBehaviour
             Destroy(Character.gameObject);
         }
 
-        var go = Cup.CreateCup(Levels.CupOption.ReturnCupOptionByCupType(CupTypes.Hippo, false), 0);
-        var obj = go.transform;
-        obj.parent = _tr;
-        obj.localPosition = Vector3.zero;
-        Character = obj.GetComponent<CupChar>();
+        var cup = Cup.CreateCup(Levels.CupOption.ReturnCupOptionByCupType(CupTypes.Hippo, false), 0);
+        var trCup = cup.transform;
+        trCup.parent = _tr;
+        trCup.localPosition = Vector3.zero;
+        Character = trCup.GetComponent<CupChar>();
 
 		
 	}

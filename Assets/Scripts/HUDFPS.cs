@@ -49,9 +49,7 @@ public class HUDFPS : MonoBehaviour
 			if (GetMemoryUsageFunc != null)
 				_memoryUsage = GetMemoryUsageFunc();
 
-			string _fpsFormat = string.Format ("{0:F0} FPS\n{1} MB", fps, _memoryUsage);
-
-			_textMesh.text = _fpsFormat;
+			_textMesh.text = string.Format ("{0:F0} FPS\n{1} MB", fps, _memoryUsage);
 
 			if (fps < 10)
 				_textMesh.renderer.material.color = Color.red;

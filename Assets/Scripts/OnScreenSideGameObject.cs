@@ -4,7 +4,7 @@ using UnityEngine;
 
 public class OnScreenSideGameObject : MonoBehaviour
 {
-	public static List<OnScreenSideGameObject> OnScreeOnScreenSideGameObjects = new List<OnScreenSideGameObject>();
+	public static List<OnScreenSideGameObject> OnScreenSideGameObjects = new List<OnScreenSideGameObject>();
 	public bool IsSingletone;
 
 	public byte N;
@@ -42,7 +42,7 @@ public class OnScreenSideGameObject : MonoBehaviour
 
 	void OnDestroy()
 	{
-		OnScreeOnScreenSideGameObjects.Remove(this);
+		OnScreenSideGameObjects.Remove(this);
 	}
 
 	public static OnScreenSideGameObject Find(string name)
@@ -50,41 +50,41 @@ public class OnScreenSideGameObject : MonoBehaviour
 		return null;
 	}
 
-	public static OnScreenSideGameObject Create(Cup go, string objname, Transform root)
+	public static OnScreenSideGameObject Create(Cup cup, string objname, Transform root)
 	{
-		foreach (var onScreenSide in OnScreeOnScreenSideGameObjects)
+		foreach (var onScreenSide in OnScreenSideGameObjects)
 		{
 			if (onScreenSide.name == objname && onScreenSide.IsSingletone)
 			{
-				onScreenSide.TargetObjects.Add(go);
-				go.OnScreenSideGameGui = onScreenSide;
+				onScreenSide.TargetObjects.Add(cup);
+				cup.OnScreenSideGameGui = onScreenSide;
 				return onScreenSide;
 			}
 		}
 
 		GameObject resObj = ResourceManager.LoadResource<GameObject>("gui/onscreenside" + objname);
-		GameObject go1 = (GameObject)Instantiate(resObj);
-		go1.name = objname;
+		GameObject go = (GameObject)Instantiate(resObj);
+		go.name = objname;
 
-		var script = go1.GetComponent<OnScreenSideGameObject>();
+		var script = go.GetComponent<OnScreenSideGameObject>();
 
 		if (script != null)
 		{
-			OnScreeOnScreenSideGameObjects.Add(script);
-			script.TargetObjects.Add(go);
+			OnScreenSideGameObjects.Add(script);
+			script.TargetObjects.Add(cup);
 
-			go1.transform.parent = root;
+			go.transform.parent = root;
 
-			go.OnScreenSideGameGui = script;
+			cup.OnScreenSideGameGui = script;
 		}
 
 		return script;
 	}
 
-	public void DetachObject(Cup go)
+	public void DetachObject(Cup cup)
 	{
-		if (TargetObjects.Contains(go))
-			TargetObjects.Remove(go);
+		if (TargetObjects.Contains(cup))
+			TargetObjects.Remove(cup);
 
 		if (TargetObjects.Count == 0)
 			Destroy(gameObject);

@@ -4,7 +4,7 @@ using UnityEngine;
 
 public class ScrollIndexer : MonoBehaviour
 {
-	private readonly List<Sprite> _go = new List<Sprite>();
+	private readonly List<Sprite> _sprites = new List<Sprite>();
 	private Material _matA;
 	private Material _matN;
 
@@ -72,28 +72,28 @@ public class ScrollIndexer : MonoBehaviour
 
 	void RebuldSprites()
 	{
-		foreach (var sprite in _go)
+		foreach (var sprite in _sprites)
 			Destroy(sprite.gameObject);
 
-		_go.Clear();
+		_sprites.Clear();
 
 		for (int i = 0; i < _indexes; i++)
 		{
 			GameObject obj = new GameObject("index_" + i);
-			Sprite var = obj.AddComponent<Sprite>();
-			_go.Add(var);
+			Sprite spr = obj.AddComponent<Sprite>();
+			_sprites.Add(spr);
 
-			var.Trn.parent = _tr;
-			var.Trn.localPosition = Density*i - Density*0.5f*(_indexes - 1);
+			spr.Trn.parent = _tr;
+			spr.Trn.localPosition = Density*i - Density*0.5f*(_indexes - 1);
 
-			var.Size = Size;
-			var.Rndr.sharedMaterial = Index == i ? _matA : _matN;
+			spr.Size = Size;
+			spr.Rndr.sharedMaterial = Index == i ? _matA : _matN;
 		}
 	}
 
 	void SetActiveScrollIndex(bool isActive)
 	{
-		if (_index > -1 && _index < _go.Count)
-			_go[_index].Rndr.sharedMaterial = isActive ? _matA : _matN;
+		if (_index > -1 && _index < _sprites.Count)
+			_sprites[_index].Rndr.sharedMaterial = isActive ? _matA : _matN;
 	}
 }

@@ -211,9 +211,9 @@ public class Sprite : MonoBehaviour
 
 	#region animations
 
-	/// <summary>Frame animation of material matIndex. JumpToFrame: a = frame. Single: time = duration.
-	/// Cicle: time = frames per second. a, b, c = start row, start column, frame count (a &lt; 0: the whole sheet)</summary>
-	public Anim AnimAdd(int matIndex, AnimModes mode, float time, int a = -1, int b = 0, int c = 0)
+	/// <summary>Frame animation of material matIndex. JumpToFrame: rowOrFrame = frame. Single: time = duration.
+	/// Cicle: time = frames per second. From row rowOrFrame (&lt; 0: the whole sheet), column startCol, frameCount frames (0: to the end)</summary>
+	public Anim AnimAdd(int matIndex, AnimModes mode, float time, int rowOrFrame = -1, int startCol = 0, int frameCount = 0)
 	{
 		Init();
 		Anim anim = new Anim();
@@ -226,18 +226,18 @@ public class Sprite : MonoBehaviour
 
 		if (mode == AnimModes.JumpToFrame)
 		{
-			anim.First = Mathf.Max(0, a);
+			anim.First = Mathf.Max(0, rowOrFrame);
 			anim.Count = 1;
 		}
 		else
 		{
-			if (a < 0)
+			if (rowOrFrame < 0)
 			{
-				a = 0;
-				b = 0;
+				rowOrFrame = 0;
+				startCol = 0;
 			}
-			anim.First = a * anim.Cols + b;
-			anim.Count = c > 0 ? c : Mathf.Max(1, anim.Cols * anim.Rows - anim.First);
+			anim.First = rowOrFrame * anim.Cols + startCol;
+			anim.Count = frameCount > 0 ? frameCount : Mathf.Max(1, anim.Cols * anim.Rows - anim.First);
 		}
 
 		if (mode == AnimModes.Single)

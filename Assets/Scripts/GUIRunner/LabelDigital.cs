@@ -223,7 +223,7 @@ public class LabelDigital : MonoBehaviour {
 				gliphs[i] = _val % 10;
 			}
 		}
-		AniSprite(Mathf.RoundToInt(10), 1, 0, 0, 10);
+		AniSprite(10, 1, 0, 0, 10);
 	}
 
 	//	AniSprite

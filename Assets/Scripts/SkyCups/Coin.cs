@@ -94,7 +94,7 @@ public class Coin : MonoBehaviour
                 _spr.MatClearAll();
                 _spr.MatInstantiate(ResourceManager.MatCoinExpl);
                 _spr.Anims.Clear();
-                _spr.AnimAdd(0, Sprite.AnimModes.Single, 0.5f).OnEnded += (spr) => Delete();
+                _spr.AnimAdd(0, Sprite.AnimModes.Single, 0.5f).OnEnded += (anim) => Delete();
 
                 Main.SoundPlay(Main.Instance.audioCoinPick);
                 Tutorial.CupTap(_tr, "Coin");
